@@ -1,0 +1,18 @@
+using System.Data;
+using System.Data.Common;
+
+namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
+{
+    /// <summary>
+    /// Command wrapper for plain SQL text with a fixed 60-second timeout.
+    /// </summary>
+    public class DBText : DB
+    {
+        public DbCommand Cmd
+        {
+            get { return cmd; }
+        }
+        public DBText(string cmdStr) : base(cmdStr, System.Data.CommandType.Text, 60) { }
+        public DBText(string cmdStr, IsolationLevel isolationLevel) : base(cmdStr, System.Data.CommandType.Text, isolationLevel, 60) { }
+    }
+}

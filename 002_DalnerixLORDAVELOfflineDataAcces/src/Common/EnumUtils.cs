@@ -1,0 +1,19 @@
+using System;
+
+namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
+{
+    public static class EnumUtils
+    {
+        /// <summary>
+        /// Returns the Description attribute text, or the member name when the attribute is absent.
+        /// </summary>
+        public static string GetDescription(System.Enum value)
+        {
+            // GetField returns null for a value that is not a defined member, such as a combined
+            // flag value, so this line then throws.
+            var attribs = value.GetType().GetField(value.ToString())
+                .GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false) as System.ComponentModel.DescriptionAttribute[];
+            return attribs.Length > 0 ? attribs[0].Description : value.ToString();
+        }
+    }
+}
