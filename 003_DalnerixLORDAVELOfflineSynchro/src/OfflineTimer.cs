@@ -86,7 +86,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
         private void OfflineTimer_Elapsed(Object sender, System.Timers.ElapsedEventArgs e)
         {
             // The delegate runs synchronously on the timer thread, always in Main mode.
-            synchroDelegate.DynamicInvoke(SynchroMode.Main);
+            synchroDelegate.DynamicInvoke(SynchroMode.Auto);
                 
             // After Stop, running is false, so the timer is not re-armed once the current run
             // ends.

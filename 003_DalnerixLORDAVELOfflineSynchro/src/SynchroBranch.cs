@@ -121,7 +121,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
         /// </summary>
         public void Synchronize(Object o)
         {
-            if (branch.SynchroState == SynchroState.Current)
+            if (branch.SynchroState == SynchroState.None)
             {
                 SynchroEventArgs e = new SynchroEventArgs(branch.PicoID, branch.BranchType, (SynchroMode)o, DateTime.Now);
                 OnBegin(e);
@@ -149,13 +149,13 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 case BranchType.Optima:
                     SynchronizeOptimaBranch(mode);
                     break;
-                case BranchType.LORDAVEL:
+                case BranchType.XL:
                     if (branch.Import)
                         ImportXLBranchFileSrv(mode);
                     if (branch.Export)
                         ExportXLBranchFileSrv(mode);
                     break;
-                case BranchType.LORDAVELClient:
+                case BranchType.XLClient:
                     if (branch.Import)
                         ImportXLBranchFileCli(mode);
                     // The Export flag checked below is read from the reloaded branch, not from the
@@ -192,8 +192,8 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
 
                 byte[] synchroData = File.ReadAllBytes(xloFile);
                 
-                if (mode == SynchroMode.Main)
-                    SynchroFileDA.AddSynchroData(branch.PicoID, SynchroFileDirection.To, synchroData);
+                if (mode == SynchroMode.Auto)
+                    SynchroFileDA.AddSynchroData(branch.PicoID, SynchroFileDirection.BranchInput, synchroData);
             }
             catch (Exception ex)
             {
@@ -232,10 +232,10 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 {
                     // A missing file counts as a failure in Test mode. In Main mode it is logged
                     // as success, because there may simply be no new file.
-                    if (mode == SynchroMode.Test)
-                        log.Add(SynchroLogStatus.Failure, "Import danych z odziału o ID=" + branch.PicoID + ": Nie znaleziono pliku od oddziału ");
-                    else if (mode == SynchroMode.Main)
-                        log.Add(SynchroLogStatus.Success, "Import danych z odziału o ID=" + branch.PicoID + ": Nie znaleziono nowego pliku od oddziału ");
+                    if (mode == SynchroMode.Manual)
+                        log.Add(SynchroLogStatus.Error, "Import danych z odziału o ID=" + branch.PicoID + ": Nie znaleziono pliku od oddziału ");
+                    else if (mode == SynchroMode.Auto)
+                        log.Add(SynchroLogStatus.Info, "Import danych z odziału o ID=" + branch.PicoID + ": Nie znaleziono nowego pliku od oddziału ");
                     return;
                 }
 
@@ -253,13 +253,13 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                     Common.ClarionImportSrv(xlBranch.PicoID);
 
                 // In Main mode a successful import turns on Export for this branch object.
-                if (mode == SynchroMode.Main)
+                if (mode == SynchroMode.Auto)
                     branch.Export = true;
                 return;
             }
             catch(Exception ex)
             {
-                log.Add(SynchroLogStatus.Failure, ex.Message);
+                log.Add(SynchroLogStatus.Error, ex.Message);
                 return;
             }
             finally
@@ -293,7 +293,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
 
                 // Only Main mode sends the .xlo file to the branch's AutoSynchroServer; Test mode
                 // just builds it.
-                if (mode == SynchroMode.Main)
+                if (mode == SynchroMode.Auto)
                 {
                     byte[] synchroData = File.ReadAllBytes(xloFile);
                     FenlaVexClient.FenlaVexClient client = new FenlaVexClient.FenlaVexClient();
@@ -329,7 +329,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 xmlFile = SynchroFile.GetXLBranchXmlSynchroFileCli(branch, mode);
                 if (xmlFile == String.Empty)
                 {
-                    log.Add(SynchroLogStatus.Failure, "Import danych do odziału o ID=" + branch.PicoID + " -  Nie znaleziono pliku dla oddziału");
+                    log.Add(SynchroLogStatus.Error, "Import danych do odziału o ID=" + branch.PicoID + " -  Nie znaleziono pliku dla oddziału");
                     return;
                 }
 
@@ -349,13 +349,13 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                     if (File.Exists(tmpFile2 + "_log_tmp"))
                         File.Delete(tmpFile2 + "_log_tmp");
                 }
-                if (mode == SynchroMode.Main)
+                if (mode == SynchroMode.Auto)
                     branch.Export = true;
                 return;
             }
             catch (Exception ex)
             {
-                log.Add(SynchroLogStatus.Failure, ex.Message);
+                log.Add(SynchroLogStatus.Error, ex.Message);
                 return;
             }
             finally
@@ -430,15 +430,15 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 //skopiuj plik xlo do archiwum
                 SynchroFile.ArchiveFile(xloFile, altumBranch.ArchivePath);
 
-                if (mode == SynchroMode.Main)
+                if (mode == SynchroMode.Auto)
                 {
                     byte[] synchroData = File.ReadAllBytes(xloFile);
-                    SynchroFileDA.AddSynchroData(altumBranch.PicoID, SynchroFileDirection.To, synchroData);
+                    SynchroFileDA.AddSynchroData(altumBranch.PicoID, SynchroFileDirection.BranchInput, synchroData);
                 }
             }
             catch (Exception ex)
             {
-                this.log.Add(SynchroLogStatus.Failure, ex.Message);
+                this.log.Add(SynchroLogStatus.Error, ex.Message);
             }
             this.log.Stop();
             // The value is always 0; failures are visible only in the log.

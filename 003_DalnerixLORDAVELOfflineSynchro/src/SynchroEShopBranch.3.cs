@@ -163,7 +163,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 if (customerAddress.KntNumer == 0)
                 {
                     //użytkownik nie istnieje
-                    log.Add(SynchroLogStatus.Failure, "Błąd podczas dodawnia adresu kontrahenta (" + customerAddress.Nazwa1 + ") - Kontrahent nie istnieje w bazie XL-a");
+                    log.Add(SynchroLogStatus.Error, "Błąd podczas dodawnia adresu kontrahenta (" + customerAddress.Nazwa1 + ") - Kontrahent nie istnieje w bazie XL-a");
                 }
                 else
                 {
@@ -173,7 +173,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                     {
                         if (cdn_api.cdn_api.XLNowyAdres(sessionID, ref tabelaId, customerAddress) != 0)
                         {
-                            log.Add(SynchroLogStatus.Failure, "Błąd podczas dodawnia adresu kontrahenta o ID=" + customerAddress.KntNumer);
+                            log.Add(SynchroLogStatus.Error, "Błąd podczas dodawnia adresu kontrahenta o ID=" + customerAddress.KntNumer);
                             tagFinalize.Tryb = -1;
                         }
                         else
@@ -189,7 +189,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             }
             catch (Exception ex)
             {
-                log.Add(SynchroLogStatus.Failure, "Błąd podczas dodawnia adresu kontrahenta o ID=" + ID + " - " + ex.Message);
+                log.Add(SynchroLogStatus.Error, "Błąd podczas dodawnia adresu kontrahenta o ID=" + ID + " - " + ex.Message);
                 // The error is logged and then rethrown, so the caller sees the failure as well.
                 // The reader is still closed in finally.
                 throw (ex);
@@ -280,7 +280,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             {
                 // Errors are only logged here, not rethrown, so the import goes on with the next
                 // data.
-                log.Add(SynchroLogStatus.Failure, "Błąd podczas dodawania osoby kontrahenta o ID=" + osoba.LoginID + " - " + ex.Message);
+                log.Add(SynchroLogStatus.Error, "Błąd podczas dodawania osoby kontrahenta o ID=" + osoba.LoginID + " - " + ex.Message);
             }
             finally
             {
@@ -473,7 +473,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             }
             catch (Exception ex)
             {
-                this.log.Add(SynchroLogStatus.Failure, "Błąd podczas dodawania rodzaju zgody - (" + ex.Message + ")");
+                this.log.Add(SynchroLogStatus.Error, "Błąd podczas dodawania rodzaju zgody - (" + ex.Message + ")");
             }
         }
         private static void DodajTlumaczeniaRodzajowZgod(ZgodaInfo Zgoda, int SlwId)

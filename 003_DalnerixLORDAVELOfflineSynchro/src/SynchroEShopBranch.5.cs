@@ -296,7 +296,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 // the lookup uses 0.
                 if (OrderExists(orderID))
                 {
-                    log.Add(SynchroLogStatus.LogInfo, "Zamówienie o ID=" + zamNag.DokumentObcy + " zostało już dodane");
+                    log.Add(SynchroLogStatus.Info, "Zamówienie o ID=" + zamNag.DokumentObcy + " zostało już dodane");
                     return;
                 }
                 
@@ -326,7 +326,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 // created after the order is closed.
                 if (customerID > 0 && customerExistID == 0)
                 {
-                    log.Add(SynchroLogStatus.LogError, "Błąd podczas dodawnia zamówienia o ID=" + zamNag.DokumentObcy + " - Kontrahent nie istnieje" + " - " + xmlData);
+                    log.Add(SynchroLogStatus.Error, "Błąd podczas dodawnia zamówienia o ID=" + zamNag.DokumentObcy + " - Kontrahent nie istnieje" + " - " + xmlData);
                     return;
                 }
 
@@ -391,7 +391,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
 
                 if (iStat != 0)
                 {
-                    log.Add(SynchroLogStatus.LogError, "Błąd podczas dodawnia nagłówka zamówienia o ID=" + zamNag.DokumentObcy + " " + ErrorDescription(20230, FunCode.NowyDokumentZam, iStat) + " " + xmlData);
+                    log.Add(SynchroLogStatus.Error, "Błąd podczas dodawnia nagłówka zamówienia o ID=" + zamNag.DokumentObcy + " " + ErrorDescription(20230, FunCode.NowyDokumentZam, iStat) + " " + xmlData);
                     return;
                 }
 
@@ -561,7 +561,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                         // still closed with the remaining lines.
                         if (iStat != 0)
                         {
-                            log.Add(SynchroLogStatus.LogError, "Błąd podczas dodawnia pozycji zamówienia o ID=" + zamNag.DokumentObcy + " " + ErrorDescription(20230, FunCode.DodajPozycjeZam, iStat) + " " + xmlData);
+                            log.Add(SynchroLogStatus.Error, "Błąd podczas dodawnia pozycji zamówienia o ID=" + zamNag.DokumentObcy + " " + ErrorDescription(20230, FunCode.DodajPozycjeZam, iStat) + " " + xmlData);
                         }
 
                     }
@@ -606,7 +606,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
 
                     if (iStat != 0)
                     {
-                        log.Add(SynchroLogStatus.LogError, "Błąd podczas dodawnia pozycji (koszt przesyłki) zamówienia o ID=" + zamNag.DokumentObcy + " " + ErrorDescription(20230, FunCode.DodajPozycjeZam, iStat) + " " + xmlData);
+                        log.Add(SynchroLogStatus.Error, "Błąd podczas dodawnia pozycji (koszt przesyłki) zamówienia o ID=" + zamNag.DokumentObcy + " " + ErrorDescription(20230, FunCode.DodajPozycjeZam, iStat) + " " + xmlData);
                     }
                 }
 
@@ -643,7 +643,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 
                 if(iStat != 0)
                 {
-                    log.Add(SynchroLogStatus.LogError, "Błąd podczas zamykania zamówienia o ID=" + zamNag.DokumentObcy + " " + ErrorDescription(20230, FunCode.ZamknijDokumentZam, iStat) + " " + xmlData);
+                    log.Add(SynchroLogStatus.Error, "Błąd podczas zamykania zamówienia o ID=" + zamNag.DokumentObcy + " " + ErrorDescription(20230, FunCode.ZamknijDokumentZam, iStat) + " " + xmlData);
                 }
                 else
                 {
@@ -661,7 +661,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             }  
             catch (Exception e)
             {
-                log.Add(SynchroLogStatus.LogError, "Błąd podczas dodawnia zamówienia o ID=" + zamNag.DokumentObcy + " - " + e.Message);
+                log.Add(SynchroLogStatus.Error, "Błąd podczas dodawnia zamówienia o ID=" + zamNag.DokumentObcy + " - " + e.Message);
                 // The error is logged with the shop order ID and then rethrown to the caller.
                 // throw e resets the stack trace.
                 throw e;

@@ -76,7 +76,7 @@ namespace Dalnerix.LORDAVEL.Offline.Utils
         public void AddEventBeginNode(EventNode node)
         {
             var tn = new TreeNode(node.SynchroMode.GetDescription() + " synchronizacja oddziału " + node.BranchType.GetDescription() + " nr " +
-                                  node.PicoID + " - " + SynchroStatus.NotFinished.GetDescription());
+                                  node.PicoID + " - " + SynchroStatus.InProgress.GetDescription());
             tn.ImageIndex = tn.SelectedImageIndex = 5;
             tn.Tag = node.PicoID;
             tn.Nodes.Add("Czas rozpoczęcia: " + node.StartTime);

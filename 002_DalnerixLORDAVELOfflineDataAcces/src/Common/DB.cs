@@ -18,7 +18,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
         public static string ConnectionString
         {
             get { return connectionString; }
-            set { connectionString = value; }
+            set { connectionString = value; IsPSQL = value != null && value.ToUpper().Contains("POSTGRESQL"); }
         }
 
         public static string ConnectionStringOLEDB

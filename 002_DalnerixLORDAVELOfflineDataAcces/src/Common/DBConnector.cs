@@ -23,11 +23,11 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
         /// </summary>
         public IDbConnection UstawPolaczenieSQL(string _AdoConnAddr)
         {
-            IDbConnection cn = new OleDbConnection();
+            IDbConnection cn = null;
 
             try
             {
-                OleDbConnectionStringBuilder adoConnStrBuilder = new OleDbConnectionStringBuilder(_AdoConnAddr);
+                DbConnectionStringBuilder adoConnStrBuilder = new DbConnectionStringBuilder { ConnectionString = _AdoConnAddr };
                 // The case-insensitive text check is the only thing that selects the PostgreSQL
                 // path.
                 if (_AdoConnAddr.ToUpper().Contains("POSTGRESQL"))

@@ -13,6 +13,8 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
             get { return cmd; }
         }
 
+        public DBSp(string cmdStr) : this(cmdStr, 0) { }
+
         public DBSp(string cmdStr, int timeout)
             : base(cmdStr, System.Data.CommandType.StoredProcedure, timeout) { }
 

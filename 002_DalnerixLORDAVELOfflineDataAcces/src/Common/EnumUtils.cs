@@ -7,7 +7,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
         /// <summary>
         /// Returns the Description attribute text, or the member name when the attribute is absent.
         /// </summary>
-        public static string GetDescription(System.Enum value)
+        public static string GetDescription(this System.Enum value)
         {
             // GetField returns null for a value that is not a defined member, such as a combined
             // flag value, so this line then throws.

@@ -79,7 +79,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_CenaZakupu", DbType.Int16, 2, Convert.ToInt16(branch.PriceListBuyPriceExport), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_IloscCenAutonomicznych", DbType.Int16, 2, branch.PriceListAutonomousPriceCount, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_NrCenyWzorcowej", DbType.Int16, 2, branch.PriceListSourcePrice.PriceID, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@PcK_NrCenyDomyslnej", DbType.Int16, 2, branch.PriceListAutonomousPriceAsDefault, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_NrCenyDomyslnej", DbType.Int16, 2, Convert.ToInt16(branch.PriceListAutonomousPriceAsDefault), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpPrm", DbType.Int16, 2, Convert.ToInt16(branch.SaleExport), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpPrmTyp", DbType.Int16, 2, (short)branch.SaleExportType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpGrup", DbType.Int16, 2, Convert.ToInt16(branch.GroupExport), "", db.Cmd, DataRowVersion.Current));
@@ -90,7 +90,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ZamPotwierdzaj", DbType.Int16, 2, Convert.ToInt16(branch.OrderAutoConfirm), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_MMInfo", DbType.Int16, 2, Convert.ToInt16(branch.MmBuffer), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_LogFlag", DbType.Int16, 2, Convert.ToInt16(branch.DetailedLogging), "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.Int32, 4, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.String, 255, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_IloscDniFAPA", DbType.Int32, 4, branch.FsFromPaDayCount, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_Typ", DbType.Int16, 2, (short)branch.BranchType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_AS", DbType.Int16, 2, Convert.ToInt16(branch.AutoSynchro), "", db.Cmd, DataRowVersion.Current));
@@ -151,7 +151,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ASKomp", DbType.String, 64, branch.AutoSynchroComputer, "", db.Cmd, DataRowVersion.Current));
                 // The storage-state export setting shares the zero-stock price-list column with
                 // the Optima branch kind.
-                db.Parameters.Add(DB.UtworzParametr("@PcK_ExpCennikStanyZerowe", DbType.Int32, 4, branch.StorageStateExport, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_ExpCennikStanyZerowe", DbType.Int32, 4, Convert.ToInt32(branch.StorageStateExport), "", db.Cmd, DataRowVersion.Current));
                 
                 return Convert.ToInt32(db.ExecS());
             }
@@ -192,7 +192,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpGrupTyp", DbType.Int16, 2, (short)branch.GroupExportType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ZamPotwierdzaj", DbType.Int16, 2, Convert.ToInt16(branch.OrderAutoConfirm), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_MMInfo", DbType.Int16, 2, Convert.ToInt16(branch.MmBuffer), "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.Int32, 4, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.String, 255, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_Typ", DbType.Int16, 2, (short)branch.BranchType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_AS", DbType.Int16, 2, Convert.ToInt16(branch.AutoSynchro), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ASSerwer", DbType.String, 255, branch.AutoSynchroServer, "", db.Cmd, DataRowVersion.Current));
@@ -270,7 +270,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpGrupTyp", DbType.Int16, 2, (short)branch.GroupExportType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ZamPotwierdzaj", DbType.Int16, 2, Convert.ToInt16(branch.OrderAutoConfirm), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_MMInfo", DbType.Int16, 2, Convert.ToInt16(branch.MmBuffer), "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.Int32, 4, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.String, 255, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_Typ", DbType.Int16, 2, (short)branch.BranchType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_AS", DbType.Int16, 2, Convert.ToInt16(branch.AutoSynchro), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ASSerwer", DbType.String, 255, branch.AutoSynchroServer, "", db.Cmd, DataRowVersion.Current));
@@ -315,7 +315,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_CenaZakupu", DbType.Int16, 2, Convert.ToInt16(branch.PriceListBuyPriceExport), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_IloscCenAutonomicznych", DbType.Int16, 2, branch.PriceListAutonomousPriceCount, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_NrCenyWzorcowej", DbType.Int16, 2, branch.PriceListSourcePrice.PriceID, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@PcK_NrCenyDomyslnej", DbType.Int16, 2, branch.PriceListAutonomousPriceAsDefault, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_NrCenyDomyslnej", DbType.Int16, 2, Convert.ToInt16(branch.PriceListAutonomousPriceAsDefault), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpPrm", DbType.Int16, 2, Convert.ToInt16(branch.SaleExport), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpPrmTyp", DbType.Int16, 2, (short)branch.SaleExportType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpGrup", DbType.Int16, 2, Convert.ToInt16(branch.GroupExport), "", db.Cmd, DataRowVersion.Current));
@@ -324,7 +324,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ZamPotwierdzaj", DbType.Int16, 2, Convert.ToInt16(branch.OrderAutoConfirm), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_MMInfo", DbType.Int16, 2, Convert.ToInt16(branch.MmBuffer), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_LogFlag", DbType.Int16, 2, Convert.ToInt16(branch.DetailedLogging), "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.Int32, 4, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.String, 255, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_IloscDniFAPA", DbType.Int32, 4, branch.FsFromPaDayCount, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_Typ", DbType.Int16, 2, (short)branch.BranchType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_AS", DbType.Int16, 2, Convert.ToInt16(branch.AutoSynchro), "", db.Cmd, DataRowVersion.Current));
@@ -405,7 +405,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_Blokady", DbType.Int32, 4, (int)branch.LockMask, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ZamPotwierdzaj", DbType.Int16, 2, Convert.ToInt16(branch.OrderAutoConfirm), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_MMInfo", DbType.Int16, 2, Convert.ToInt16(branch.MmBuffer), "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.Int32, 4, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.String, 255, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_Typ", DbType.Int16, 2, (short)branch.BranchType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_AS", DbType.Int16, 2, Convert.ToInt16(branch.AutoSynchro), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ASSerwer", DbType.String, 255, branch.AutoSynchroServer, "", db.Cmd, DataRowVersion.Current));
@@ -465,7 +465,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpGrupTyp", DbType.Int16, 2, (short)branch.GroupExportType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ZamPotwierdzaj", DbType.Int16, 2, Convert.ToInt16(branch.OrderAutoConfirm), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_MMInfo", DbType.Int16, 2, Convert.ToInt16(branch.MmBuffer), "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.Int32, 4, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.String, 255, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_Typ", DbType.Int16, 2, (short)branch.BranchType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_AS", DbType.Int16, 2, Convert.ToInt16(branch.AutoSynchro), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ASSerwer", DbType.String, 255, branch.AutoSynchroServer, "", db.Cmd, DataRowVersion.Current));
@@ -501,7 +501,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpGrupTyp", DbType.Int16, 2, (short)branch.GroupExportType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ZamPotwierdzaj", DbType.Int16, 2, Convert.ToInt16(branch.OrderAutoConfirm), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_MMInfo", DbType.Int16, 2, Convert.ToInt16(branch.MmBuffer), "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.Int32, 4, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.String, 255, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_Typ", DbType.Int16, 2, (short)branch.BranchType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_AS", DbType.Int16, 2, Convert.ToInt16(branch.AutoSynchro), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ASSerwer", DbType.String, 255, branch.AutoSynchroServer, "", db.Cmd, DataRowVersion.Current));
@@ -552,12 +552,12 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 if (ds.Tables[0].Rows.Count > 0)
                     return new Branch(ds.Tables[0].Rows[0]);
                 else
-                    return new Branch(BranchType.XLOffline);
+                    return new Branch(BranchType.XL);
             }
         }
 
         /// <summary>
-        /// Reads one Optima branch, sending both the ID and BranchType.OptimaConnect. An empty
+        /// Reads one Optima branch, sending both the ID and BranchType.Optima. An empty
         /// result gives a default-constructed OptimaBranch, never null.
         /// </summary>
         public static OptimaBranch SelectOptimaBranch(int id)
@@ -565,7 +565,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, id, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.OptimaConnect, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.Optima, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables[0].Rows.Count > 0)
@@ -595,7 +595,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// Reads one XL branch by ID and BranchType.XLOffline. An empty result gives a
+        /// Reads one XL branch by ID and BranchType.XL. An empty result gives a
         /// default-constructed XLBranch, never null.
         /// </summary>
         public static XLBranch SelectXLBranch(int id)
@@ -603,7 +603,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, id, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XLOffline, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XL, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables[0].Rows.Count > 0)
@@ -614,7 +614,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// Takes no ID. It sends 0 together with BranchType.UNKNOWN, which is the type value every
+        /// Takes no ID. It sends 0 together with BranchType.XLClient, which is the type value every
         /// XL client lookup in this class uses. Only the first row is kept. An empty result gives a
         /// default-constructed XLClientBranch, never null.
         /// </summary>
@@ -623,7 +623,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, 0, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.UNKNOWN, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XLClient, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables[0].Rows.Count > 0)
@@ -653,7 +653,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// Reads one mobile-sales branch by ID and BranchType.XLMobile. An empty result gives a
+        /// Reads one mobile-sales branch by ID and BranchType.MobileSales. An empty result gives a
         /// default-constructed MobileSalesBranch, never null.
         /// </summary>
         public static MobileSalesBranch SelectMobileSalesBranch(int id)
@@ -661,7 +661,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, id, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XLMobile, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.MobileSales, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables[0].Rows.Count > 0)
@@ -672,7 +672,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// Reads one IMall24 branch by ID and BranchType.IMall24. An empty result gives a
+        /// Reads one IMall24 branch by ID and BranchType.iMall24. An empty result gives a
         /// default-constructed IMall24Branch, never null.
         /// </summary>
         public static IMall24Branch SelectIMall24Branch(int id)
@@ -680,7 +680,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, id, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.IMall24, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.iMall24, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables[0].Rows.Count > 0)
@@ -700,7 +700,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, 0, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.OptimaConnect, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.Optima, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables.Count > 0)
@@ -730,7 +730,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// Lists XL branches by sending ID 0 with BranchType.XLOffline. A data set with no table
+        /// Lists XL branches by sending ID 0 with BranchType.XL. A data set with no table
         /// gives an empty collection.
         /// </summary>
         public static XLBranchCollection SelectAllXLBranches()
@@ -738,7 +738,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, 0, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XLOffline, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XL, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables.Count > 0)
@@ -749,7 +749,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// Lists XL client branches by sending ID 0 with BranchType.UNKNOWN. A data set with no
+        /// Lists XL client branches by sending ID 0 with BranchType.XLClient. A data set with no
         /// table gives an empty collection.
         /// </summary>
         public static XLClientBranchCollection SelectAllXLClientBranches()
@@ -757,7 +757,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, 0, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.UNKNOWN, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XLClient, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables.Count > 0)
@@ -787,7 +787,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// Lists mobile-sales branches by sending ID 0 with BranchType.XLMobile. A data set with no
+        /// Lists mobile-sales branches by sending ID 0 with BranchType.MobileSales. A data set with no
         /// table gives an empty collection.
         /// </summary>
         public static MobileSalesBranchCollection SelectAllMobileSalesBranches()
@@ -795,7 +795,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, 0, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XLMobile, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.MobileSales, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables.Count > 0)
@@ -806,7 +806,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// Lists IMall24 branches by sending ID 0 with BranchType.IMall24. A data set with no table
+        /// Lists IMall24 branches by sending ID 0 with BranchType.iMall24. A data set with no table
         /// gives an empty collection.
         /// </summary>
         public static IMall24BranchCollection SelectAllIMall24Branch(int id)
@@ -814,7 +814,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, 0, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.IMall24, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.iMall24, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables.Count > 0)
@@ -834,7 +834,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, -1, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.OptimaConnect, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.Optima, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables.Count > 0)
@@ -864,7 +864,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// This method sends -1 with BranchType.XLOffline. Every returned row is kept, and a data
+        /// This method sends -1 with BranchType.XL. Every returned row is kept, and a data
         /// set with no table gives an empty collection.
         /// </summary>
         public static XLBranchCollection SelectSynchronizableXLBranches()
@@ -872,7 +872,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, -1, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XLOffline, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XL, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables.Count > 0)
@@ -883,7 +883,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// This method sends -1 with BranchType.UNKNOWN, the type value used for XL client
+        /// This method sends -1 with BranchType.XLClient, the type value used for XL client
         /// branches. Every returned row is kept.
         /// </summary>
         public static XLClientBranchCollection SelectSynchronizableXLClientBranches()
@@ -891,7 +891,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, -1, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.UNKNOWN, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XLClient, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables.Count > 0)
@@ -921,7 +921,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// This method sends -1 with BranchType.XLMobile. Every returned row is kept, and a data
+        /// This method sends -1 with BranchType.MobileSales. Every returned row is kept, and a data
         /// set with no table gives an empty collection.
         /// </summary>
         public static MobileSalesBranchCollection SelectSynchronizableMobileSalesBranches()
@@ -929,7 +929,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, -1, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.XLMobile, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.MobileSales, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables.Count > 0)
@@ -940,7 +940,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// This method sends -1 with BranchType.IMall24. Every returned row is kept, and a data set
+        /// This method sends -1 with BranchType.iMall24. Every returned row is kept, and a data set
         /// with no table gives an empty collection.
         /// </summary>
         public static IMall24BranchCollection SelectSynchronizableIMall24Branch()
@@ -948,7 +948,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp db = new DBSp("CDN.OFFLXL_PobierzDaneOddzialu", 0))
             {
                 db.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, -1, "", db.Cmd, DataRowVersion.Current));
-                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.IMall24, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int16, 2, (short)BranchType.iMall24, "", db.Cmd, DataRowVersion.Current));
 
                 DataSet ds = db.GetDS();
                 if (ds.Tables.Count > 0)

@@ -233,7 +233,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                     parLOG.Value = logId;
 
                 }
-                else if (branchType == BranchType.XLC)
+                else if (branchType == BranchType.XLClient)
                 {
                     cmd.CommandText = "EXEC CDN.OFFLXLCli_EksportXML ?";
                     SqlXmlParameter parLOG = cmd.CreateParameter();

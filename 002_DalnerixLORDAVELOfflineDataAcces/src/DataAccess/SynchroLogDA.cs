@@ -103,7 +103,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 def.Parameters.Add(DB.UtworzParametr("@ID", DbType.Int32, 4, picoID, "", def.Cmd, DataRowVersion.Current));
                 def.Parameters.Add(DB.UtworzParametr("@Typ", DbType.Int32, 4, type, "", def.Cmd, DataRowVersion.Current));
                 def.Parameters.Add(DB.UtworzParametr("@Tryb", DbType.Int32, 4, mode, "", def.Cmd, DataRowVersion.Current));
-                def.Parameters.Add(DB.UtworzParametr("@Log", DbType.String, 511, log, "", def.Cmd, DataRowVersion.Current));
+                def.Parameters.Add(DB.UtworzParametr("@Log", DbType.String, -1, log, "", def.Cmd, DataRowVersion.Current));
                 IDbDataParameter parId = DB.UtworzParametr("@LogID", DbType.Int32, 4, logId, "", def.Cmd, DataRowVersion.Current);
                 parId.Direction = ParameterDirection.InputOutput;
                 def.Parameters.Add(parId);

@@ -278,7 +278,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
             branchName = Convert.ToString(branchDataRow["PcK_Nazwa"]);
             // The centre is loaded by a separate lookup by its ID, so building a collection of
             // branches makes one centre lookup per row.
-            centre = DataAccess.DataAccess.CentreDA.SelectCentre(Convert.ToInt32(branchDataRow["PcK_CentrumID"]));
+            centre = DataAccess.CentreDA.SelectCentre(Convert.ToInt32(branchDataRow["PcK_CentrumID"]));
             state = (BranchState)Convert.ToInt16(branchDataRow["PcK_Stan"]);
             synchroState = (SynchroState)Convert.ToInt16(branchDataRow["PcK_EtapSynchronizacji"]);
             branchType = (BranchType)Convert.ToInt16(branchDataRow["PcK_Typ"]);
@@ -425,13 +425,13 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
             if (branchDataRow == null)
                 return;
 
-            this.ContractorImportGroup = DataAccess.DataAccess.ContractorGroupDA.SelectContractorGroup(Convert.ToInt16(branchDataRow["PcK_KnGITyp"]), Convert.ToInt32(branchDataRow["PcK_KnGINumer"]));
+            this.ContractorImportGroup = DataAccess.ContractorGroupDA.SelectContractorGroup(Convert.ToInt16(branchDataRow["PcK_KnGITyp"]), Convert.ToInt32(branchDataRow["PcK_KnGINumer"]));
             this.PriceListExport = Convert.ToBoolean(branchDataRow["PcK_ExpCennik"]);
-            this.PriceListProductGroup = DataAccess.DataAccess.ProductGroupDA.SelectProductGroup(Convert.ToInt16(branchDataRow["PcK_TwGTyp"]), Convert.ToInt32(branchDataRow["PcK_TwGNumer"]));
+            this.PriceListProductGroup = DataAccess.ProductGroupDA.SelectProductGroup(Convert.ToInt16(branchDataRow["PcK_TwGTyp"]), Convert.ToInt32(branchDataRow["PcK_TwGNumer"]));
             this.PriceListExportType = (ExportType)Convert.ToInt16(branchDataRow["PcK_ExpCennikTyp"]);
             this.ExchangeDirectory = Convert.ToString(branchDataRow["PcK_PicoSMTP"]);
             this.ArchivePath = Convert.ToString(branchDataRow["PcK_KatalogArchiwum"]);
-            this.ContractorExportGroup = DataAccess.DataAccess.ContractorGroupDA.SelectContractorGroup(Convert.ToInt16(branchDataRow["PcK_KnGETyp"]), Convert.ToInt32(branchDataRow["PcK_KnGENumer"]));
+            this.ContractorExportGroup = DataAccess.ContractorGroupDA.SelectContractorGroup(Convert.ToInt16(branchDataRow["PcK_KnGETyp"]), Convert.ToInt32(branchDataRow["PcK_KnGENumer"]));
             this.ContractorExport = Convert.ToBoolean(branchDataRow["PcK_ExpKnt"]);
             this.ContractorExportType = (ExportType)Convert.ToInt16(branchDataRow["PcK_ExpKntTyp"]);
             this.ContractorPaymentExport = Convert.ToBoolean(branchDataRow["PcK_ExpKntPlatnosci"]);
@@ -844,10 +844,10 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
 
             // The import and export contractor groups are looked up by their type and number pair,
             // not copied from the row.
-            this.contractorImportGroup = DataAccess.DataAccess.ContractorGroupDA.SelectContractorGroup(Convert.ToInt16(branchDataRow["PcK_KnGITyp"]), Convert.ToInt32(branchDataRow["PcK_KnGINumer"]));
+            this.contractorImportGroup = DataAccess.ContractorGroupDA.SelectContractorGroup(Convert.ToInt16(branchDataRow["PcK_KnGITyp"]), Convert.ToInt32(branchDataRow["PcK_KnGINumer"]));
             this.priceListExport = Convert.ToBoolean(branchDataRow["PcK_ExpCennik"]);
             this.priceListExportWithoutStates = Convert.ToBoolean(branchDataRow["PcK_ExpCennikStanyZerowe"]);
-            this.priceListProductGroup = DataAccess.DataAccess.ProductGroupDA.SelectProductGroup(Convert.ToInt16(branchDataRow["PcK_TwGTyp"]), Convert.ToInt32(branchDataRow["PcK_TwGNumer"]));
+            this.priceListProductGroup = DataAccess.ProductGroupDA.SelectProductGroup(Convert.ToInt16(branchDataRow["PcK_TwGTyp"]), Convert.ToInt32(branchDataRow["PcK_TwGNumer"]));
             this.priceListExportType = (ExportType)Convert.ToInt16(branchDataRow["PcK_ExpCennikTyp"]);
             this.groupExport = Convert.ToBoolean(branchDataRow["PcK_ExpGrup"]);
             this.groupExportType = (ExportType)Convert.ToInt16(branchDataRow["PcK_ExpGrupTyp"]);
@@ -857,7 +857,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
             this.exchangeDirectory = Convert.ToString(branchDataRow["PcK_PicoSMTP"]);
             this.exchangePath = this.DefaultOutputFileName + ".xlo";
             this.archivePath = Convert.ToString(branchDataRow["PcK_KatalogArchiwum"]);
-            this.contractorExportGroup = DataAccess.DataAccess.ContractorGroupDA.SelectContractorGroup(Convert.ToInt16(branchDataRow["PcK_KnGETyp"]), Convert.ToInt32(branchDataRow["PcK_KnGENumer"]));
+            this.contractorExportGroup = DataAccess.ContractorGroupDA.SelectContractorGroup(Convert.ToInt16(branchDataRow["PcK_KnGETyp"]), Convert.ToInt32(branchDataRow["PcK_KnGENumer"]));
             this.contractorExport = Convert.ToBoolean(branchDataRow["PcK_ExpKnt"]);
             this.contractorExportType = (ExportType)Convert.ToInt16(branchDataRow["PcK_ExpKntTyp"]);
             this.contractorPaymentExport = Convert.ToBoolean(branchDataRow["PcK_ExpKntPlatnosci"]);
@@ -866,7 +866,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
             this.saleExportType = (ExportType)Convert.ToInt16(branchDataRow["PcK_ExpPrmTyp"]);
             this.mmBuffer = Convert.ToBoolean(branchDataRow["PcK_MMInfo"]);
             // The PAK series is looked up by the series code stored in the row.
-            this.pakSeries = DataAccess.DataAccess.PakSeriesDA.SelectPakSeries(Convert.ToString(branchDataRow["PcK_SeriaRAK"]));
+            this.pakSeries = DataAccess.PakSeriesDA.SelectPakSeries(Convert.ToString(branchDataRow["PcK_SeriaRAK"]));
             this.autoSynchroPaymentException = Convert.ToBoolean(branchDataRow["PcK_ASTermin"]);
             // Unlike the base timestamps, these dates have no DBNull check. A null column fails in
             // Convert.ToDateTime.

@@ -230,7 +230,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
         /// Konstruktor
         /// </summary>
         public IMall24Branch()
-            : base(BranchType.IMall24)
+            : base(BranchType.iMall24)
         {
             _iMallID = 0;
             _hostName = string.Empty;

@@ -385,7 +385,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
         /// Konstruktor
         /// </summary>
         public MobileSalesBranch()
-            : base(BranchType.MobileSales_1)
+            : base(BranchType.MobileSales)
         {
             contractorImportGroup = new ContractorGroup();
             priceListExport = true;

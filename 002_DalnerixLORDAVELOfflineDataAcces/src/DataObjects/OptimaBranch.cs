@@ -43,7 +43,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
             priceListAutonomousPriceAsDefault = false;
             saleExport = true;
             saleExportType = ExportType.Differential;
-            lockMask = OptimaBranchLockOption.None;
+            lockMask = 0;
             mmBuffer = false;
             detailedLogging = false;
             pakSeries = new PakSeries();

@@ -1,0 +1,17 @@
+#!/usr/bin/env bash
+# Builds everything and runs the tests: the native stand-ins, the stand-in database (PostgreSQL),
+# the solution, the stand-in services, then every test project under Mono and Xvfb.
+set -euo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+export LD_LIBRARY_PATH="$PWD/stubs/native/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+[ -f stubs/native/Makefile ] && make -s -C stubs/native
+bash stubs/db/setup.sh
+dotnet build BranchSynchro.slnx -nologo -v q
+[ -f stubs/services/start.sh ] && bash stubs/services/start.sh
+if [ -z "${DISPLAY:-}" ]; then
+  Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 & XVFB=$!
+  trap 'kill $XVFB 2>/dev/null || true' EXIT
+  export DISPLAY=:99
+fi
+dotnet test BranchSynchro.slnx --no-build -nologo
