@@ -233,7 +233,7 @@ namespace Dalnerix.LORDAVEL.Offline.Utils
                 lastPoziom = eventInfo.Poziom;
             }
 
-            writer.Flush();
+            writer.Close();
             return sBuilder.ToString();          
         }
 
