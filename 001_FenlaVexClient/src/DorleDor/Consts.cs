@@ -1,4 +1,4 @@
-using FenlaVex.DataAccess;
+using Dalnerix.LORDAVEL.Offline.DataAccess.Common;
 using System;
 
 namespace DorleDor

@@ -17,7 +17,7 @@ namespace DorleDor
 	/// Contract for the shop connector. Each fetch comes in three forms: to memory returns the
 	/// text, to file and to database return an int result code matching Result (1 ok, 0 error).
 	/// </summary>
-	public interface IDorleDor
+	public partial interface IDorleDor
 	{
 
 		string ReceiveParametersToMemory(string url);

@@ -1,4 +1,4 @@
-using FenlaVex.DataAccess;
+using Dalnerix.LORDAVEL.Offline.DataAccess.Common;
 using FenlaVexClient.iGaleria24Srv;
 using Microsoft.Data.SqlXml;
 using Newtonsoft.Json;

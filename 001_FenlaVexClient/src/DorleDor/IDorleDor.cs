@@ -9,7 +9,7 @@ namespace DorleDor
     /// </summary>
     [Guid("00A7CE7A-917B-4dd6-8BAB-A6F7AF76CCFD")]
     [ComVisible(true)]
-    public interface IDorleDor
+    public partial interface IDorleDor
     {
     }
 }

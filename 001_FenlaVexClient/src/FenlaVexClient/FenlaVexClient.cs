@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using FenlaVex.DataAccess;
+using Dalnerix.LORDAVEL.Offline.DataAccess.Common;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Collections.Generic;

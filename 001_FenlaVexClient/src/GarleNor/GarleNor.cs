@@ -64,8 +64,8 @@ namespace GarleNor {
         /// <param name="hostname">nazwa hosta</param>
         /// <returns>tablica bajtów</returns>
         private byte[] ReceiveCommon(int _eShopId, string _eShopHash, string hostname) {
-            DalnerixShopSrv.DalnerixShopSrvClient proxy = new DalnerixShopSrv.DalnerixShopSrvClient(GetUrl(hostname), _eShopId, _eShopHash);
-            DalnerixShopSrv.ReceiveOptions options = DalnerixShopSrv.ReceiveOptions.CDN_INFO | DalnerixShopSrv.ReceiveOptions.CF_RECEIV_COMPL | DalnerixShopSrv.ReceiveOptions.CS_FIELDS;
+            FenlaVexClient.DALNERIXShopSrv.DalnerixShopSrvClient proxy = new FenlaVexClient.DALNERIXShopSrv.DalnerixShopSrvClient(GetUrl(hostname), _eShopId, _eShopHash);
+            FenlaVexClient.DALNERIXShopSrv.ReceiveOptions options = FenlaVexClient.DALNERIXShopSrv.ReceiveOptions.CDN_INFO | FenlaVexClient.DALNERIXShopSrv.ReceiveOptions.CF_RECEIV_COMPL | FenlaVexClient.DALNERIXShopSrv.ReceiveOptions.CS_FIELDS;
             return proxy.ReceiveData(options);
         }
         
@@ -620,7 +620,7 @@ namespace GarleNor {
             // The input is read as an OLE DB style string using the keys Server, Database, UID,
             // PWD and trusted_connection. The raw string is also kept as-is for DBConnect. Keys
             // that are missing leave the values null.
-            OleDbConnectionStringBuilder _connStringOLEDB = new OleDbConnectionStringBuilder(connectionString);
+            DbConnectionStringBuilder _connStringOLEDB = new DbConnectionStringBuilder { ConnectionString = connectionString };
             this.connString = connectionString;
 
             bool UseWindowsAuthentication = false;
@@ -689,7 +689,7 @@ namespace GarleNor {
             {
                 // Before an id has been assigned (shopId -1 or 0), the client is built with id 1.
                 // The id returned by the service then becomes ShopId.
-                DalnerixShopSrv.DalnerixShopSrvClient data = new DalnerixShopSrv.DalnerixShopSrvClient(GetUrl(hostname), (shopId > 0 ? shopId : 1), hash);
+                FenlaVexClient.DALNERIXShopSrv.DalnerixShopSrvClient data = new FenlaVexClient.DALNERIXShopSrv.DalnerixShopSrvClient(GetUrl(hostname), (shopId > 0 ? shopId : 1), hash);
                 this.ShopId = data.SetHash(acronym, pin, shopName, hash);
             }
             catch (Exception)
@@ -849,7 +849,7 @@ namespace GarleNor {
                 while (!done) {
                     // A new client is created for every attempt, so each retry starts with a fresh
                     // connection object.
-                    DalnerixShopSrv.DalnerixShopSrvClient xlt = new DalnerixShopSrv.DalnerixShopSrvClient(GetUrl(hostname), _eShopId, _eShopHash);
+                    FenlaVexClient.DALNERIXShopSrv.DalnerixShopSrvClient xlt = new FenlaVexClient.DALNERIXShopSrv.DalnerixShopSrvClient(GetUrl(hostname), _eShopId, _eShopHash);
                     try {
                         done = true;
                         xlt.SendData(data, Encoding.UTF8);
@@ -945,7 +945,7 @@ namespace GarleNor {
                 int sumDelay = 0;
                 bool done = false;
                 while (!done) {
-                    DalnerixShopSrv.DalnerixShopSrvClient xlt = new DalnerixShopSrv.DalnerixShopSrvClient(GetUrl(hostname), _eShopId, _eShopHash);
+                    FenlaVexClient.DALNERIXShopSrv.DalnerixShopSrvClient xlt = new FenlaVexClient.DALNERIXShopSrv.DalnerixShopSrvClient(GetUrl(hostname), _eShopId, _eShopHash);
                     try {
                         done = true;
                         xlt.SendData(xmlStream, Encoding.UTF8);
