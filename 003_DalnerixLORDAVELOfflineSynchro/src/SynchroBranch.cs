@@ -380,7 +380,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             string testFile = "test.xlo";
             try
             {
-                Common.SynchroOptimaBranch(1, -1, testFile);
+                Common.SynchroOptimaBranch(optimaBranch.PicoID, -1, testFile);
                 string logResult = Common.ClarionLogEvents();
                 // The text returned by ClarionLogEvents is saved as this run's log under the
                 // branch's current LogId.

@@ -3,8 +3,6 @@ using System.Data;
 using Dalnerix.LORDAVEL.Offline.DataAccess.Common;
 using Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects;
 using Dalnerix.LORDAVEL.Offline.XLConnection;
-using Dalnerix.LORDAVEL.Offline.Log;
-using Dalnerix.LORDAVEL.Offline.Crypto;
 using cdn_api;
 using System.Collections.Generic;
 

@@ -263,7 +263,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                     xmlReader.MoveToElement(); //Moves  the reader back to the element node.  
                 }
 
-                DodajOsobe(osoba, kntLP: 0); // Dodaje osobe Kontrahenta
+                DodajOsobe(osoba, 0); // Dodaje osobe Kontrahenta
                 // A person with no ZGD children is still added. Only the consents are skipped.
                 if (!xmlReader.ReadToDescendant("ZGD")) return;// nie ma zgod                
                 do

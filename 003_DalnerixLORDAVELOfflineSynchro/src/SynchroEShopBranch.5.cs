@@ -5,7 +5,6 @@ using cdn_api;
 using System.Xml;
 using Dalnerix.LORDAVEL.Offline.DataAccess.Common;
 using Microsoft.Win32;
-using Dalnerix.LORDAVEL.Offline.DataAccess.Synchro;
 
 namespace Dalnerix.LORDAVEL.Offline.Synchro
 {

@@ -8,7 +8,6 @@ using FenlaVex;
 using Dalnerix.LORDAVEL.Offline.DataAccess.Common;
 using Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects;
 using GarleNor;
-using Dalnerix.LORDAVEL.Offline.Generic;
 
 namespace Dalnerix.LORDAVEL.Offline.Synchro
 {

@@ -14,5 +14,16 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
         }
         public DBText(string cmdStr) : base(cmdStr, System.Data.CommandType.Text, 60) { }
         public DBText(string cmdStr, IsolationLevel isolationLevel) : base(cmdStr, System.Data.CommandType.Text, isolationLevel, 60) { }
+
+        /// <summary>
+        /// Adds a parameter of the given SQL Server type (mapped to its DbType) and returns it, so
+        /// the caller can set its value.
+        /// </summary>
+        public IDbDataParameter AddParam(string name, SqlDbType type)
+        {
+            IDbDataParameter par = UtworzParametr(name, new System.Data.SqlClient.SqlParameter { SqlDbType = type }.DbType, 0, null, "", cmd);
+            Parameters.Add(par);
+            return par;
+        }
     }
 }

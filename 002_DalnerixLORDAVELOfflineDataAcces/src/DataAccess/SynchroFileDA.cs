@@ -345,12 +345,12 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             using (DBSp SQL_CLI_DA = new DBSp("CDN.OFFLXLCli_ImportXml"))
             {
                 // The same parameter carries the input XML and the XML the procedure produces.
-                IDbDataParameter parPackageXml = DB.UtworzParametr("@xml", DbType.Xml, 4, null, "", SQL_CLI_DA.Cmd, DataRowVersion.Current);
+                IDbDataParameter parPackageXml = DB.UtworzParametr("@xml", DbType.Xml, 0, null, "", SQL_CLI_DA.Cmd, DataRowVersion.Current);
                 SQL_CLI_DA.Parameters.Add(parPackageXml);
                 parPackageXml.Direction = ParameterDirection.InputOutput;
                 parPackageXml.Value = xmlData;
 
-                SqlParameter parRes = new SqlParameter();
+                IDbDataParameter parRes = SQL_CLI_DA.Cmd.CreateParameter();
                 parRes.Direction = ParameterDirection.ReturnValue;
                 SQL_CLI_DA.Parameters.Add(parRes);
 
