@@ -519,7 +519,8 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
             }
         }
 
-        private static void AktualizujOddzialCommonParams(BranchERPs branch, DBSp db)
+        // dynamic: each branch kind hides the BranchERPs members with its own, and those hold its values.
+        private static void AktualizujOddzialCommonParams(dynamic branch, DBSp db)
         {
             db.Parameters.Add(DB.UtworzParametr("@PcK_CentrumID", DbType.Int32, 4, branch.Centre.CentreID, "", db.Cmd, DataRowVersion.Current));
             db.Parameters.Add(DB.UtworzParametr("@PcK_Stan", DbType.Int16, 2, (short)branch.State, "", db.Cmd, DataRowVersion.Current));
