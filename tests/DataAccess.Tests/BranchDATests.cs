@@ -114,9 +114,8 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Tests
             b.ExchangeDirectory = @"C:\Klient";
             b.AutoSynchroServer = "SERWER";
             int id = BranchDA.InsertBranch(b);
-            var r = BranchDA.SelectXLClientBranch();
-            Assert.Equal(id, r.PicoID);
-            Assert.Equal(BranchType.XLClient, r.BranchType);
+            Assert.Equal(BranchType.XLClient, BranchDA.SelectXLClientBranch().BranchType);
+            var r = BranchDA.SelectAllXLClientBranches().Single(x => x.PicoID == id);
             Assert.Equal(@"C:\Klient\dla_XLK-C.xlo", r.ExchangePath);
             Assert.Equal("SERWER", r.AutoSynchroServer);
 
@@ -128,7 +127,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Tests
             Assert.Equal(@"C:\KlientArch\", c.ArchivePath);
             Assert.Equal(SynchroState.Import, c.SynchroState);
             BranchDA.DeleteBranch(id);
-            Assert.Equal(0, BranchDA.SelectXLClientBranch().PicoID);
+            Assert.DoesNotContain(BranchDA.SelectAllXLClientBranches(), x => x.PicoID == id);
         }
 
         [Fact]
@@ -194,6 +193,9 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Tests
             Assert.Equal("AB:CD", r.CertFingerprint);
             Assert.True(r.StorageStateExport);
             Assert.Equal(id, Convert.ToInt32(r.Config["pck_picoid"]));
+
+            TestDb.Scalar("UPDATE cdn.picokonfig SET pck_autoexpgrup = 1, pck_autoexpknt = 1 WHERE pck_picoid = @p0", id);
+            Assert.Equal(4 + 512, BranchDA.SelectEShopBranch(id).ExportOptionMask);
 
             r.PriceListPreviousPrice = PriceDA.SelectPreviousPrice(0);
             r.StorageStateExport = false;

@@ -64,6 +64,19 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Tests
         }
 
         [Fact]
+        public void XmlReceivedFromABranchIsStoredUnderTheRunsLog()
+        {
+            int branch = Ref.Branch((short)BranchType.Altum, Ref.Centre("IMP-C", 5));
+            int id = SynchroLogDA.Start(branch, SynchroMode.Auto);
+            Assert.Equal(id, SynchroFileDA.SQLImportXmlSrv(branch, "<DANE><KNT Akronim=\"A\"/></DANE>", id));
+            Assert.Equal("<DANE><KNT Akronim=\"A\"/></DANE>", TestDb.Scalar("SELECT pci_xml::text FROM cdn.picoimportxml WHERE pci_logid = @p0", id));
+            SynchroLogDA.Stop(id);
+            Assert.StartsWith("Przyjęto dane oddziału", SynchroLogDA.SelectSynchroLog(id).Log.FirstChild.Attributes["Description"].Value);
+            Assert.ThrowsAny<Exception>(() => SynchroFileDA.SQLImportXmlSrv(-7, "<DANE/>"));
+            BranchDA.DeleteBranch(branch);
+        }
+
+        [Fact]
         public void WritingToAMissingLogFailsAndReadingItGivesAnEmptyLog()
         {
             int missing = Ref.Id("SELECT COALESCE(max(pcn_id), 0) + 1000 FROM cdn.piconaglowki");
