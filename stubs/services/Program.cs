@@ -58,6 +58,7 @@ void Serve<T>(string path) where T : class => ((IApplicationBuilder)app).UseSoap
     o.Path = path;
     o.CaseInsensitivePath = true;
     o.SoapSerializer = SoapSerializer.XmlSerializer;
+    o.IndentXml = false;
     o.EncoderOptions = new[] { new SoapEncoderOptions { MessageVersion = System.ServiceModel.Channels.MessageVersion.Soap11 } };
 });
 Serve<CentralServer>("/FenlaVexSrv/FenlaVexSrv.asmx");

@@ -40,5 +40,36 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         {
             Assert.Equal("42", new FenlaVexClient.FenlaVexClient().ExecuteSQLCommand("SELECT 40 + 2", Services.Http));
         }
+            [Fact]
+        public void Secure_variants_go_over_HTTPS_with_the_client_certificate()
+        {
+            var client = new FenlaVexClient.FenlaVexClient();
+            string thumbprint = Services.ClientCertificate().ToLower();
+            int branch = Services.NewId();
+            string sent = Path.GetTempFileName(), received = Path.GetTempFileName();
+            File.WriteAllBytes(sent, new byte[] { 7, 0, 7 });
+
+            client.SecureSendData(branch, sent, Services.Https, thumbprint);
+            client.SecureReceiveData(branch, received, "https://" + Services.Https, thumbprint);
+
+            Assert.Equal(File.ReadAllBytes(sent), File.ReadAllBytes(received));
+            Assert.Equal("erp", client.SecureExecuteSQLCommand("SELECT current_user", Services.Https, thumbprint));
+        }
+
+        [Fact]
+        public void Secure_variants_refuse_an_empty_server_name()
+        {
+            var client = new FenlaVexClient.FenlaVexClient();
+            Assert.Throws<ArgumentException>(() => client.SecureSendData(1, "unused", "", "00"));
+            Assert.Throws<ArgumentException>(() => client.SecureReceiveData(1, "unused", null, "00"));
+            Assert.Throws<ArgumentException>(() => client.SecureExecuteSQLCommand("SELECT 1", "", "00"));
+        }
+
+        [Fact]
+        public void Secure_call_with_an_unknown_certificate_is_refused()
+        {
+            var ex = Assert.Throws<ArgumentException>(() => new FenlaVexClient.FenlaVexClient().SecureExecuteSQLCommand("SELECT 1", Services.Https, "0000"));
+            Assert.Equal("certFingerprint", ex.ParamName);
+        }
     }
 }
