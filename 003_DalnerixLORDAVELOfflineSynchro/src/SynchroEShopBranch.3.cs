@@ -331,10 +331,9 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 throw new Exception("Błąd podczas dodawnia zgody " + Zgoda.VerID + " (" + ret + ").");
             }
 
-            // Attachments are linked to pTagZgodaInfo.Id. XLNowaZgoda returns the new identifier
-            // in ObiId, not in that field.
+            // Attachments are linked to the new consent, whose identifier XLNowaZgoda returns in ObiId.
             foreach(ZgodaZalaczniki _zal in Zgoda.Zalaczniki){
-                WczytajZalacznikiZGrupyZgody(pTagZgodaInfo.Id, _zal.VerID);
+                WczytajZalacznikiZGrupyZgody(ObiId, _zal.VerID);
             }
         }
 
