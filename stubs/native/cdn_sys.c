@@ -56,8 +56,20 @@ static long rozmiar(const char *path)
     return n;
 }
 
-int KompresujPlik(const char *pSrc, const char *pDest)
+/* The Windows DLL takes '\\' separators: they become '/' here. */
+static const char *sciezka(const char *path, char *buf)
 {
+    size_t i;
+    for (i = 0; path[i] && i < 4095; i++)
+        buf[i] = path[i] == '\\' ? '/' : path[i];
+    buf[i] = 0;
+    return buf;
+}
+
+int KompresujPlik(const char *pSrcWin, const char *pDestWin)
+{
+    char src[4096], dest[4096];
+    const char *pSrc = sciezka(pSrcWin, src), *pDest = sciezka(pDestWin, dest);
     unsigned char buf[65536];
     size_t n;
     int ok = 1;
@@ -81,8 +93,10 @@ int KompresujPlik(const char *pSrc, const char *pDest)
     return (int)rozmiar(pDest);
 }
 
-int DekompresujPlik(const char *pSrc, const char *pDest)
+int DekompresujPlik(const char *pSrcWin, const char *pDestWin)
 {
+    char src[4096], dest[4096];
+    const char *pSrc = sciezka(pSrcWin, src), *pDest = sciezka(pDestWin, dest);
     unsigned char buf[65536];
     int n, ok = 1;
     gzFile in = gzopen(pSrc, "rb");
