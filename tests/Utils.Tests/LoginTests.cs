@@ -4,6 +4,9 @@ using Dalnerix.LORDAVEL.Offline.DataAccess.Common;
 using Dalnerix.LORDAVEL.Offline.Utils;
 using Xunit;
 
+// The tests share DB.ConnectionString, the event list and the WinForms message loop: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Dalnerix.LORDAVEL.Offline.Tests
 {
     public class LoginTests
