@@ -36,9 +36,11 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void ExecuteSQLCommand_answers_from_the_central_database()
+        public void ExecuteSQLCommand_and_ExecuteSQLXmlCommand_answer_from_the_central_database()
         {
-            Assert.Equal("42", new FenlaVexClient.FenlaVexClient().ExecuteSQLCommand("SELECT 40 + 2", Services.Http));
+            var client = new FenlaVexClient.FenlaVexClient();
+            Assert.Equal("42", client.ExecuteSQLCommand("SELECT 40 + 2", Services.Http));
+            Assert.Equal("<a>1</a><a>2</a>", System.Text.Encoding.UTF8.GetString(client.ExecuteSQLXmlCommand("SELECT xmlelement(name a, n) FROM generate_series(1, 2) n", Services.Http)));
         }
             [Fact]
         public void Secure_variants_go_over_HTTPS_with_the_client_certificate()
