@@ -73,5 +73,17 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             Assert.Equal(1L, TestDb.Scalar("SELECT count(*) FROM cdn.reklnag WHERE rln_zewnetrznysys = @p0", branch));
             Assert.Contains("Zamówienie o ID=701 zostało już dodane", Stand.Log(branch));
         }
+
+        [Fact]
+        public void ExportXml_EShop_SendsTheExportToTheShop()
+        {
+            int branch = Shop("<ROOT/>", 0);
+            string shop = TestDb.Scalar("SELECT pck_isklepid FROM cdn.picokonfig WHERE pck_picoid = @p0", branch).ToString();
+
+            Assert.Equal(0, new XLSynchro().ExportXml(TestDb.Use(), branch, 0, (int)SynchroMode.Manual, 0));
+
+            string[] sent = Directory.GetFiles(Path.Combine(Stand.Services, "eshop", shop, "fromerp"));
+            Assert.Contains(sent, f => File.ReadAllText(f).Contains("SKLEPID=\"" + shop + "\""));
+        }
     }
 }

@@ -5,6 +5,9 @@ using System.Linq;
 using System.Windows.Forms;
 using Dalnerix.LORDAVEL.Offline.DataAccess.Common;
 
+// The tests share the data layer's static connection strings and the message loop.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Dalnerix.LORDAVEL.Offline.Tests
 {
     /// <summary>Arranging the stand-ins for the synchronisation tests: branches in the stand-in
