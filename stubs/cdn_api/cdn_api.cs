@@ -6,11 +6,13 @@
 // ERP_DB_USER (erp), ERP_DB_PASSWORD (erp), ERP_OPERATOR (ADMIN: who an interactive login is),
 // ERP_EVENTS_FILE (<temp folder>/erp_events.txt).
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Npgsql;
 
 namespace cdn_api
@@ -100,8 +102,8 @@ namespace cdn_api
 
         // Open handles: address handle -> KnA_GIDNumer, order handle -> ZaN_GIDNumer,
         // customers opened for change (GIDNumer -> pending column values).
-        static readonly Dictionary<int, int> adresy = new Dictionary<int, int>(), zamowienia = new Dictionary<int, int>();
-        static readonly Dictionary<int, Dictionary<string, string>> kntZmiany = new Dictionary<int, Dictionary<string, string>>();
+        static readonly ConcurrentDictionary<int, int> adresy = new ConcurrentDictionary<int, int>(), zamowienia = new ConcurrentDictionary<int, int>();
+        static readonly ConcurrentDictionary<int, ConcurrentDictionary<string, string>> kntZmiany = new ConcurrentDictionary<int, ConcurrentDictionary<string, string>>();
         static int ostatniUchwyt;
         static List<string[]> zdarzenia = new List<string[]>();
 
@@ -143,10 +145,11 @@ namespace cdn_api
             return Sql("SELECT 1 FROM cdn.sesje WHERE ses_sesjaid = @p0 AND ses_koniec IS NULL", sesja) != null;
         }
 
-        static int NowyUchwyt(Dictionary<int, int> uchwyty, int gidNumer)
+        static int NowyUchwyt(ConcurrentDictionary<int, int> uchwyty, int gidNumer)
         {
-            uchwyty[++ostatniUchwyt] = gidNumer;
-            return ostatniUchwyt;
+            int uchwyt = Interlocked.Increment(ref ostatniUchwyt);
+            uchwyty[uchwyt] = gidNumer;
+            return uchwyt;
         }
 
         static bool Liczba(string s, out decimal d)
@@ -261,14 +264,16 @@ namespace cdn_api
                 return BrakSesji;
             if (Sql("SELECT 1 FROM cdn.kntkarty WHERE knt_gidnumer = @p0", info.GIDNumer) == null)
                 return BrakObiektu;
-            kntZmiany[info.GIDNumer] = new Dictionary<string, string>();
+            kntZmiany[info.GIDNumer] = new ConcurrentDictionary<string, string>();
             return 0;
         }
 
         /// <summary>Records a new value for a field of an opened customer; XLZamknijKontrahentaSQL saves it.</summary>
         public static int XLZmienPoleKntSQL(int sesja, XLModyfikacjaKntSQLInfo_20230 info)
         {
-            Dictionary<string, string> zmiany;
+            ConcurrentDictionary<string, string> zmiany;
+            if (!Sesja(sesja))
+                return BrakSesji;
             if (!kntZmiany.TryGetValue(info.GIDNumer, out zmiany))
                 return ZlyUchwyt;
             object kolumna = Sql("SELECT column_name FROM information_schema.columns WHERE table_schema = 'cdn' AND table_name = 'kntkarty' " +
@@ -281,10 +286,11 @@ namespace cdn_api
 
         public static int XLZamknijKontrahentaSQL(int sesja, XLModyfikacjaKntSQLInfo_20230 info)
         {
-            Dictionary<string, string> zmiany;
-            if (!kntZmiany.TryGetValue(info.GIDNumer, out zmiany))
+            ConcurrentDictionary<string, string> zmiany;
+            if (!Sesja(sesja))
+                return BrakSesji;
+            if (!kntZmiany.TryRemove(info.GIDNumer, out zmiany))
                 return ZlyUchwyt;
-            kntZmiany.Remove(info.GIDNumer);
             if (zmiany.Count == 0)
                 return 0;
             // Column names were checked against the table by XLZmienPoleKntSQL; values go as parameters.
@@ -321,9 +327,8 @@ namespace cdn_api
         public static int XLZamknijAdres(int uchwyt, XLZamkniecieAdresuInfo_20230 info)
         {
             int gidNumer;
-            if (!adresy.TryGetValue(uchwyt, out gidNumer))
+            if (!adresy.TryRemove(uchwyt, out gidNumer))
                 return ZlyUchwyt;
-            adresy.Remove(uchwyt);
             if (info.Tryb == -1)
                 Sql("DELETE FROM cdn.kntadresy WHERE kna_gidnumer = @p0", gidNumer);
             return 0;
@@ -400,9 +405,8 @@ namespace cdn_api
         public static int XLZamknijDokumentZam(int uchwyt, XLZamkniecieDokumentuZamInfo_20230 info)
         {
             int gidNumer;
-            if (!zamowienia.TryGetValue(uchwyt, out gidNumer))
+            if (!zamowienia.TryRemove(uchwyt, out gidNumer))
                 return ZlyUchwyt;
-            zamowienia.Remove(uchwyt);
             if (info.TrybZamkniecia == -1)
                 Sql("DELETE FROM cdn.zamnag WHERE zan_gidnumer = @p0", gidNumer);
             else
