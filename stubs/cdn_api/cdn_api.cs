@@ -372,7 +372,7 @@ namespace cdn_api
                 "INSERT INTO cdn.zamnag (zan_gidfirma, zan_zamtyp, zan_zamrok, zan_zammiesiac, zan_zamnumer, zan_knttyp, zan_kntfirma, zan_kntnumer, zan_kntlp, " +
                 "zan_knatyp, zan_knafirma, zan_knanumer, zan_knalp, zan_kndtyp, zan_kndfirma, zan_kndnumer, zan_kndlp, zan_adwtyp, zan_adwfirma, zan_adwnumer, zan_adwlp, " +
                 "zan_odddokid, zan_frsid, zan_dokumentobcy, zan_datawystawienia, zan_sposobdst, zan_formapl, zan_terminplatnosci, zan_cecha, zan_waluta, zan_kursl, zan_kursm, " +
-                "zan_flagaNB, zan_exponorm, zan_opis, zan_zrodlopochodzenia) VALUES (@p0, @p1, @p2, @p3, " +
+                "zan_flaganb, zan_exponorm, zan_opis, zan_zrodlopochodzenia) VALUES (@p0, @p1, @p2, @p3, " +
                 "(SELECT COALESCE(MAX(zan_zamnumer), 0) + 1 FROM cdn.zamnag WHERE zan_zamtyp = @p1 AND zan_zamrok = @p2), @p4, @p5, @p6, @p7, " +
                 "@p8, @p9, @p10, @p11, @p4, @p5, @p6, @p7, @p12, @p13, @p14, @p15, @p16, @p17, @p18, @p19, @p20, @p21, @p22, @p23, @p24, @p25, @p26, @p27, @p28, @p29, @p30) " +
                 "RETURNING zan_gidnumer",

@@ -95,7 +95,7 @@ CREATE TABLE cdn.zamnag (
   zan_datawystawienia int NOT NULL DEFAULT 0,
   zan_sposobdst varchar(40), zan_formapl int, zan_terminplatnosci int,
   zan_cecha varchar(40), zan_waluta varchar(3), zan_kursl int, zan_kursm int,
-  zan_flagaNB char(1), zan_exponorm smallint, zan_opis text, zan_zrodlopochodzenia varchar(100)
+  zan_flaganb char(1), zan_exponorm smallint, zan_opis text, zan_zrodlopochodzenia varchar(100)
 );
 
 CREATE TABLE cdn.zamelem (
