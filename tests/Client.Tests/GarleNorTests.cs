@@ -20,7 +20,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
 
         static int NewBranch()
         {
-            return Convert.ToInt32(TestDb.Scalar("INSERT INTO cdn.picokonfig (pck_nazwa) VALUES (@p0) RETURNING pck_picoid", "e-Sklep"));
+            return Convert.ToInt32(TestDb.Scalar("INSERT INTO cdn.picokonfig (pck_nazwa, pck_typ) VALUES (@p0, 2) RETURNING pck_picoid", "e-Sklep"));
         }
 
         /// <summary>A shop registered through SetHash; returns its id.</summary>
