@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -59,6 +60,19 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             Assert.Equal(Path.Combine(dir, "dla_B.xml"), found);
             Assert.Equal("<ROOT>B</ROOT>", File.ReadAllText(found));
             Assert.Single(Directory.GetFiles(arch, "dla_B [*].xml"));
+        }
+
+        [Fact]
+        public void GenerateXmlSynchroFile_XLClient_RunsTheClientExport_WhichNeedsSqlServer()
+        {
+            TestDb.Use();
+            DB.ConnectionStringOLEDB = "Server=127.0.0.1,1;Database=erp;User ID=erp;Password=erp;Connect Timeout=2";
+            XLClientBranch branch = new XLClientBranch { PicoID = 1 };
+
+            Exception e = Assert.ThrowsAny<Exception>(() => SynchroFile.GenerateXmlSynchroFile(branch, Path.Combine(NewDir(), "od.xml")));
+
+            Assert.StartsWith("1.", e.Message);
+            Assert.Contains("\n2.", e.Message);
         }
     }
 }

@@ -295,8 +295,8 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 }
                 finally
                 {
-                    sqlcn.Close();
-                    sqlcn.Dispose();
+                    sqlcn?.Close();
+                    sqlcn?.Dispose();
                 }
 
 
