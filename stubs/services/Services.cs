@@ -176,6 +176,13 @@ public class EShopServer(DataFolder folder)
     [OperationContract(Action = Soap.Ns + "SetHash")]
     public int SetHash(int shopId, string acronym, string pin, string shopName, string hash)
     {
+        lock (registry) return Register(acronym, pin, shopName, hash);
+    }
+
+    static readonly object registry = new();
+
+    int Register(string acronym, string pin, string shopName, string hash)
+    {
         var shops = Directory.GetDirectories(Path.GetDirectoryName(folder.Path("eshop", "x"))!)
             .Where(d => File.Exists(Path.Combine(d, "shop.txt"))).Select(d => int.Parse(Path.GetFileName(d))).ToList();
         int id = shops.FirstOrDefault(s => File.ReadLines(folder.Path("eshop", s.ToString(), "shop.txt")).ElementAtOrDefault(1) == acronym, shops.DefaultIfEmpty(0).Max() + 1);
