@@ -12,8 +12,8 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         static int Shop(string toErp, int delivery)
         {
             int shop = new Random().Next(100000, 999999);
-            int branch = Stand.Branch(BranchType.EShop, ", pck_isklepid, pck_isklephash, pck_asserwer, pck_zampotwierdzaj, pck_exptwgtyp, pck_exptwgnumer",
-                ", " + shop + ", 'h" + shop + "', 'http://" + Stand.Server + "/shopsrv', 1, 16, " + delivery);
+            int branch = Stand.Branch(BranchType.EShop, ", pck_isklepid, pck_isklephash, pck_asserwer, pck_zampotwierdzaj, pck_exptwgtyp, pck_exptwgnumer, pck_impzamxml",
+                ", " + shop + ", 'h" + shop + "', 'http://" + Stand.Server + "/shopsrv', 1, 16, " + delivery + ", 1");
             string dir = Directory.CreateDirectory(Path.Combine(Stand.Services, "eshop", shop.ToString())).FullName;
             File.WriteAllLines(Path.Combine(dir, "shop.txt"), new[] { "h" + shop, "SKLEP" + shop, "1234", "Sklep" });
             File.WriteAllText(Path.Combine(dir, "toerp.xml"), toErp);
@@ -64,6 +64,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             Assert.Equal("Gdańsk", TestDb.Scalar("SELECT kna_miasto FROM cdn.kntadresy WHERE kna_kntnumer = @p0 AND kna_wysylkowy = 1", customer));
             int order = Stand.Int("SELECT zan_gidnumer FROM cdn.zamnag WHERE zan_pckid = @p0 AND zan_odddokid = 701 AND zan_kntnumer = @p1 AND zan_stan = 2 AND zan_formapl = 5", branch, customer);
             Assert.Equal(55m, TestDb.Scalar("SELECT sum(zae_wartosc) FROM cdn.zamelem WHERE zae_gidnumer = @p0", order));
+            Assert.Contains("\t960\t" + order + "\t", File.ReadAllText(Path.Combine(Stand.Dir, "binary", "index.txt")));
             Assert.Equal("ZS-", ((string)TestDb.Scalar("SELECT rln_zamowienie FROM cdn.reklnag r JOIN cdn.reklelem e ON e.rle_rlnid = r.rln_id " +
                 "WHERE rln_zewnetrznysys = @p0 AND rln_zewnetrznyid = 1001 AND rle_przyczyna = 'Pęknięcie' AND rle_zadanie > 0", branch)).Substring(0, 3));
 
