@@ -68,11 +68,14 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             Assert.Equal("ZS-", ((string)TestDb.Scalar("SELECT rln_zamowienie FROM cdn.reklnag r JOIN cdn.reklelem e ON e.rle_rlnid = r.rln_id " +
                 "WHERE rln_zewnetrznysys = @p0 AND rln_zewnetrznyid = 1001 AND rle_przyczyna = 'Pęknięcie' AND rle_zadanie > 0", branch)).Substring(0, 3));
 
+            string held = Path.Combine(Stand.Services, "eshop", TestDb.Scalar("SELECT pck_isklepid FROM cdn.picokonfig WHERE pck_picoid = @p0", branch).ToString(), "toerp.xml");
+            File.WriteAllText(held, File.ReadAllText(held).Replace("Stan=\"1\"", "Stan=\"0\""));
             new XLSynchro().ImportXml(TestDb.Use(), Session(), branch, (int)SynchroMode.Manual, "", 0);
 
             Assert.Equal(1L, TestDb.Scalar("SELECT count(*) FROM cdn.zamnag WHERE zan_pckid = @p0 AND zan_odddokid = 701", branch));
             Assert.Equal(1L, TestDb.Scalar("SELECT count(*) FROM cdn.reklnag WHERE rln_zewnetrznysys = @p0", branch));
             Assert.Contains("Zamówienie o ID=701 zostało już dodane", Stand.Log(branch));
+            Assert.True(Stand.Int("SELECT zgo_datawycofania FROM cdn.zgody WHERE zgo_id = @p0", consent) > 0);
         }
 
         [Fact]
