@@ -14,4 +14,5 @@ if [ -z "${DISPLAY:-}" ]; then
   trap 'kill $XVFB 2>/dev/null || true' EXIT
   export DISPLAY=:99
 fi
-dotnet test BranchSynchro.slnx --no-build -nologo
+# One test project at a time: they share the stand-in database and the services.
+dotnet test BranchSynchro.slnx --no-build -nologo -m:1

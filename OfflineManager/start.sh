@@ -3,7 +3,7 @@
 # stand-in database, the build, the stand-in services and a display (Xvfb on :99 when DISPLAY is unset).
 set -euo pipefail
 cd "$(dirname "$0")/.."
-export MONO_IOMAP=all
+export MONO_IOMAP=all LANG=pl_PL.UTF-8
 export LD_LIBRARY_PATH="$PWD/stubs/native/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 make -s -C stubs/native
 PGPASSWORD="${ERP_DB_PASSWORD:-erp}" psql -q -h "${ERP_DB_HOST:-127.0.0.1}" -p "${ERP_DB_PORT:-5432}" -U "${ERP_DB_USER:-erp}" -d "${ERP_DB_NAME:-erp}" \

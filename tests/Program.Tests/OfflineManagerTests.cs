@@ -33,6 +33,8 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             Login login = new Login { LoginSQLAPP = TestDb.User, HasloSQLAPP = TestDb.Password };
             Assert.Equal(0, login.XLLogin());
             int id = Stand.Branch(BranchType.Optima, ", pck_as, pck_askomp, pck_stan", ", 1, '" + Environment.MachineName + "', 1");
+            // Only this branch synchronises on this computer (the test projects run one after another).
+            TestDb.Scalar("UPDATE cdn.picokonfig SET pck_as = 0 WHERE pck_picoid <> @p0", id);
             DateTime now = Program.SynchroTime(DateTime.Now.ToString("HH:mm"));
 
             OfflineManagerContext context = new OfflineManagerContext(login, now.AddMinutes(-1), now.AddMinutes(2), TimeSpan.FromHours(1));

@@ -24,12 +24,12 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             OfflineSynchronizer synchronizer = new OfflineSynchronizer(new BranchCollection { branch }, DayFrom, DayTo, TimeSpan.FromSeconds(1));
             ManualResetEvent end = new ManualResetEvent(false);
             synchronizer.BranchSynchroBegin += (s, e) => begun.Add(e);
-            synchronizer.BranchSynchroEnd += (s, e) => { ended.Add(e); end.Set(); };
+            // Stop during the run: the timer must not arm itself again.
+            synchronizer.BranchSynchroEnd += (s, e) => { ended.Add(e); synchronizer.Stop(); end.Set(); };
             List<string> boxes = new List<string>();
             synchronizer.Start();
             for (int i = 0; i < 600 && !end.WaitOne(100); i++)
                 boxes.AddRange(Stand.CloseMessageBoxes());
-            synchronizer.Stop();
             Thread.Sleep(2500);
             return boxes;
         }
