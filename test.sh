@@ -15,4 +15,12 @@ if [ -z "${DISPLAY:-}" ]; then
   export DISPLAY=:99
 fi
 # One test project at a time: they share the stand-in database and the services.
-dotnet test BranchSynchro.slnx --no-build -nologo -m:1
+out=$(mktemp)
+set +e
+dotnet test BranchSynchro.slnx --no-build -nologo -m:1 2>&1 | tee "$out"
+rc=${PIPESTATUS[0]}
+set -e
+awk '/^(Passed|Failed)!/ { for (i = 1; i < NF; i++) { if ($i == "Passed:") p += $(i+1); if ($i == "Failed:") f += $(i+1) } }
+     END { printf "%d passed, %d failed\n", p, f }' "$out"
+rm -f "$out"
+exit $rc
