@@ -7,7 +7,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
     public class CommonTests
     {
         [Fact]
-        public void Compress_then_Uncompress_gives_the_data_back()
+        public void CompressThenUncompressGivesTheDataBack()
         {
             byte[] data = Enumerable.Range(0, 5000).Select(i => (byte)(i % 7)).ToArray();
             byte[] packed = FenlaVex.Common.Common.Compress(data);
@@ -17,7 +17,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void Compress_and_Uncompress_of_files_round_trip()
+        public void CompressAndUncompressOfFilesRoundTrip()
         {
             string src = Path.GetTempFileName(), packed = Path.GetTempFileName(), back = Path.GetTempFileName();
             File.WriteAllText(src, new string('x', 3000));
@@ -28,7 +28,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void Uncompress_into_too_small_a_buffer_says_so()
+        public void UncompressIntoTooSmallABufferSaysSo()
         {
             byte[] packed = FenlaVex.Common.Common.Compress(new byte[1000]);
             Assert.Equal("Buffer is too small", Assert.Throws<System.Exception>(() => FenlaVex.Common.Common.Uncompress(packed, 10)).Message);

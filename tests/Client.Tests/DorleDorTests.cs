@@ -17,7 +17,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void ReceiveParameters_gives_the_platform_XML_as_it_is()
+        public void ReceiveParametersGivesThePlatformXMLAsItIs()
         {
             var client = new DorleDor.DorleDor();
             string xml = Hold("parameters.xml"), file = Path.GetTempFileName();
@@ -28,7 +28,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void Groups_attributes_and_values_come_with_single_quotes_doubled()
+        public void GroupsAttributesAndValuesComeWithSingleQuotesDoubled()
         {
             var client = new DorleDor.DorleDor();
             var readers = new (string File, Func<string> ToMemory, Func<string, int> ToFile)[]
@@ -47,7 +47,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void ToDB_methods_refuse_before_any_call_without_ConnectionString()
+        public void ToDBMethodsRefuseBeforeAnyCallWithoutConnectionString()
         {
             var client = new DorleDor.DorleDor();
             const string message = "Nie ustawiono poprawnie połączenia z bazą danych. Przed wykonaniem metody wykonaj metodę: ConnectionString";
@@ -58,7 +58,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void ConnectionString_takes_an_ODBC_string_with_a_braced_password()
+        public void ConnectionStringTakesAnODBCStringWithABracedPassword()
         {
             var client = new DorleDor.DorleDor();
             client.ConnectionString("DRIVER={SQL Server};SERVER=serwer\\XL;UID=sa;PWD={ta{jne};DATABASE=ERPXL;Application Name=ERP");
@@ -66,7 +66,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void ChangeErp_binds_the_account_once_and_then_gives_its_own_message()
+        public void ChangeErpBindsTheAccountOnceAndThenGivesItsOwnMessage()
         {
             var client = new DorleDor.DorleDor();
             int customer = Services.NewId();

@@ -7,7 +7,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
     public class FenlaVexClientTests
     {
         [Fact]
-        public void SendData_then_ReceiveData_gives_the_same_bytes()
+        public void SendDataThenReceiveDataGivesTheSameBytes()
         {
             var client = new FenlaVexClient.FenlaVexClient();
             int branch = Services.NewId();
@@ -21,7 +21,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void ReceiveData_with_nothing_stored_throws_and_writes_no_file()
+        public void ReceiveDataWithNothingStoredThrowsAndWritesNoFile()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
             var ex = Assert.Throws<Exception>(() => new FenlaVexClient.FenlaVexClient().ReceiveData(Services.NewId(), file, Services.Http));
@@ -30,20 +30,20 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void ReceiveData_with_an_empty_server_name_skips()
+        public void ReceiveDataWithAnEmptyServerNameSkips()
         {
             Assert.Equal(0, new FenlaVexClient.FenlaVexClient().ReceiveData(1, "unused", ""));
         }
 
         [Fact]
-        public void ExecuteSQLCommand_and_ExecuteSQLXmlCommand_answer_from_the_central_database()
+        public void ExecuteSQLCommandAndExecuteSQLXmlCommandAnswerFromTheCentralDatabase()
         {
             var client = new FenlaVexClient.FenlaVexClient();
             Assert.Equal("42", client.ExecuteSQLCommand("SELECT 40 + 2", Services.Http));
             Assert.Equal("<a>1</a><a>2</a>", System.Text.Encoding.UTF8.GetString(client.ExecuteSQLXmlCommand("SELECT xmlelement(name a, n) FROM generate_series(1, 2) n", Services.Http)));
         }
             [Fact]
-        public void Secure_variants_go_over_HTTPS_with_the_client_certificate()
+        public void SecureVariantsGoOverHTTPSWithTheClientCertificate()
         {
             var client = new FenlaVexClient.FenlaVexClient();
             string thumbprint = Services.ClientCertificate().ToLower();
@@ -59,7 +59,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void Secure_variants_refuse_an_empty_server_name()
+        public void SecureVariantsRefuseAnEmptyServerName()
         {
             var client = new FenlaVexClient.FenlaVexClient();
             Assert.Throws<ArgumentException>(() => client.SecureSendData(1, "unused", "", "00"));
@@ -68,7 +68,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void Secure_call_with_an_unknown_certificate_is_refused()
+        public void SecureCallWithAnUnknownCertificateIsRefused()
         {
             var ex = Assert.Throws<ArgumentException>(() => new FenlaVexClient.FenlaVexClient().SecureExecuteSQLCommand("SELECT 1", Services.Https, "0000"));
             Assert.Equal("certFingerprint", ex.ParamName);

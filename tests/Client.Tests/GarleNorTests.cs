@@ -37,7 +37,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void SetHash_registers_the_shop_and_keeps_its_id_for_the_same_acronym()
+        public void SetHashRegistersTheShopAndKeepsItsIdForTheSameAcronym()
         {
             var client = new GarleNor.GarleNor();
             string acronym = "FIRMA" + Services.NewId();
@@ -49,7 +49,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void SendFromMemory_and_SendFromFile_deliver_the_data_to_the_shop()
+        public void SendFromMemoryAndSendFromFileDeliverTheDataToTheShop()
         {
             var client = new GarleNor.GarleNor();
             int shop = Registered(client, "hash");
@@ -63,7 +63,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void ReceiveToMemory_and_ReceiveToFile_give_what_the_shop_holds()
+        public void ReceiveToMemoryAndReceiveToFileGiveWhatTheShopHolds()
         {
             var client = new GarleNor.GarleNor();
             int shop = Registered(client, "hash");
@@ -76,7 +76,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void A_wrong_hash_is_refused_by_the_shop()
+        public void AWrongHashIsRefusedByTheShop()
         {
             var client = new GarleNor.GarleNor();
             int shop = Registered(client, "hash");
@@ -84,7 +84,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void CreateXmlToMemory_and_ToFile_export_the_branch_from_PostgreSQL()
+        public void CreateXmlToMemoryAndToFileExportTheBranchFromPostgreSQL()
         {
             var client = Connected();
             int branch = NewBranch();
@@ -102,14 +102,14 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void CreateXmlToMemory_of_an_unknown_branch_throws_its_own_message()
+        public void CreateXmlToMemoryOfAnUnknownBranchThrowsItsOwnMessage()
         {
             var ex = Assert.Throws<Exception>(() => Connected().CreateXmlToMemory(-5, 0));
             Assert.StartsWith("Wystąpił nieoczekiwany błąd podczas tworzenia danych do wysłania XML:", ex.Message);
         }
 
         [Fact]
-        public void CreateSendXml_sends_groups_goods_binary_data_and_the_closing_message()
+        public void CreateSendXmlSendsGroupsGoodsBinaryDataAndTheClosingMessage()
         {
             var client = Connected();
             int branch = NewBranch(), shop = Registered(client, "hash");

@@ -14,7 +14,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void Type_codes_1_to_5_give_typed_values()
+        public void TypeCodes1To5GiveTypedValues()
         {
             TestDb.Use();
             int a = Services.NewId(), b = a + 1;
@@ -31,7 +31,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void A_dictionary_id_that_is_no_number_never_reaches_the_SQL()
+        public void ADictionaryIdThatIsNoNumberNeverReachesTheSQL()
         {
             TestDb.Use();
             Assert.Throws<FormatException>(() => ParameterCreator.StringToParameter(7, "1 OR 1=1", 5));
