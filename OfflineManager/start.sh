@@ -3,7 +3,7 @@
 # stand-in database, the build, the stand-in services and a display (Xvfb on :99 when DISPLAY is unset).
 set -euo pipefail
 cd "$(dirname "$0")/.."
-export MONO_IOMAP=all LANG=pl_PL.UTF-8
+export MONO_IOMAP=all
 export LD_LIBRARY_PATH="$PWD/stubs/native/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 make -s -C stubs/native
 PGPASSWORD="${ERP_DB_PASSWORD:-erp}" psql -q -h "${ERP_DB_HOST:-127.0.0.1}" -p "${ERP_DB_PORT:-5432}" -U "${ERP_DB_USER:-erp}" -d "${ERP_DB_NAME:-erp}" \
@@ -14,4 +14,4 @@ if [ -z "${DISPLAY:-}" ]; then
   [ -e /tmp/.X11-unix/X99 ] || { Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 & sleep 1; }
   export DISPLAY=:99
 fi
-exec mono OfflineManager/bin/Debug/net48/OfflineManager.exe
+LANG=pl_PL.UTF-8 exec mono OfflineManager/bin/Debug/net48/OfflineManager.exe
