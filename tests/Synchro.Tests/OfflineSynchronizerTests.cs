@@ -84,6 +84,9 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             Assert.Single(ended);
             Assert.Equal(BranchType.XLClient, ended[0].BranchType);
             Assert.Equal(1L, TestDb.Scalar("SELECT count(*) FROM cdn.picoimportxmlcli WHERE pcc_xml::text LIKE @p0 AND pcc_xml::text NOT LIKE '%TRNI%'", "%C" + id + "%"));
+            // The ERP's import engine ran for the branch and the run logged no error.
+            Assert.Contains("Import danych oddziału nr " + id + " (oddział)", File.ReadAllText(Environment.GetEnvironmentVariable("ERP_EVENTS_FILE")));
+            Assert.Equal(0L, TestDb.Scalar("SELECT count(*) FROM cdn.picologwpisy w JOIN cdn.piconaglowki n ON n.pcn_id = w.pcw_pcnid WHERE n.pcn_pckid = @p0 AND w.pcw_status >= 2", id));
             Assert.Contains("Administrator oddziałów", boxes); // the export after it needs SQL Server
         }
     }

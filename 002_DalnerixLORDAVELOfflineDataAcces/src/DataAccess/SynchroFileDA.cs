@@ -351,7 +351,8 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 parPackageXml.Value = xmlData;
 
                 IDbDataParameter parRes = SQL_CLI_DA.Cmd.CreateParameter();
-                parRes.Direction = ParameterDirection.ReturnValue;
+                // Npgsql fills no ReturnValue parameter: on PostgreSQL the function's OUT column carries it.
+                parRes.Direction = DB.IsPSQL ? ParameterDirection.Output : ParameterDirection.ReturnValue;
                 SQL_CLI_DA.Parameters.Add(parRes);
 
                 SQL_CLI_DA.ExecNonQuery();
