@@ -26,8 +26,9 @@ LANGUAGE sql AS $$
   FROM cdn.picokonfig WHERE pck_picoid = id
 $$;
 
--- The export in package nrpaczki: 0 the closing message (header only), 1 the standard data (the
--- product groups), 2 the series continuation (the binary data prepared by EksportDaneBinarne).
+-- The export in package nrpaczki: 0 the full standalone export (the product groups and the goods;
+-- with option mask 0 the closing message, header only), 1 the standard data (the product groups),
+-- 2 the series continuation (the binary data prepared by EksportDaneBinarne).
 -- One row per element, in document order.
 CREATE FUNCTION cdn.esklep_eksportxml(id int, opcje int, uniid text DEFAULT '', nrpaczki int DEFAULT 0)
 RETURNS TABLE (xml text) LANGUAGE plpgsql AS $$
@@ -36,9 +37,15 @@ BEGIN
     RAISE EXCEPTION 'Nie ma oddziału o ID=%', id;
   END IF;
   RETURN QUERY SELECT '<ROOT>' || cdn.esklep_infoblok(id, opcje, uniid, nrpaczki);
-  IF nrpaczki = 1 THEN
+  IF nrpaczki = 1 OR (nrpaczki = 0 AND opcje <> 0) THEN
     RETURN QUERY SELECT xmlelement(name "TWG", xmlattributes(twg_gidnumer AS "GIDNumer", twg_kod AS "Kod", twg_nazwa AS "Nazwa"))::text
       FROM cdn.twrgrupy ORDER BY twg_gidnumer;
+  END IF;
+  IF nrpaczki = 0 AND opcje <> 0 THEN
+    RETURN QUERY SELECT '<TWRI>';
+    RETURN QUERY SELECT '<TWR GIDNumer="' || twr_gidnumer || '"' || substr(xmlelement(name x, xmlattributes(twr_kod AS "Kod", twr_nazwa AS "Nazwa", twr_typ AS "Typ"))::text, 3)
+      FROM cdn.twrkarty ORDER BY twr_gidnumer;
+    RETURN QUERY SELECT '</TWRI>';
   ELSIF nrpaczki = 2 THEN
     RETURN QUERY WITH sent AS (UPDATE cdn.esklepdanebinarne SET edb_stan = 2 WHERE edb_picoid = id AND edb_stan = 1 RETURNING *)
       SELECT xmlelement(name "DAB", xmlattributes(edb_id AS "ID", edb_nazwa AS "Nazwa"), encode(edb_dane, 'base64'))::text FROM sent ORDER BY edb_id;

@@ -84,21 +84,25 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void CreateXmlToMemoryAndToFileExportTheBranchFromPostgreSQL()
+        public void CreateXmlToMemoryAndToFileExportTheBranchFromPostgreSQL_MaskZeroIsTheHeaderAlone()
         {
             var client = Connected();
             int branch = NewBranch();
+            int twr = Convert.ToInt32(TestDb.Scalar("INSERT INTO cdn.twrkarty (twr_kod, twr_nazwa) VALUES (@p0, 'Towar') RETURNING twr_gidnumer", "S" + branch));
             string file = Path.GetTempFileName();
 
             var doc = new XmlDocument();
             doc.LoadXml(Encoding.UTF8.GetString(client.CreateXmlToMemory(branch, 0)));
             var fromFile = new XmlDocument();
-            client.CreateXmlToFile(file, branch, 0);
+            client.CreateXmlToFile(file, branch, 2);
             fromFile.Load(file);
 
             Assert.Equal(branch.ToString(), doc.SelectSingleNode("/ROOT/INFOBLOK/@ID").Value);
             Assert.Equal("0", doc.SelectSingleNode("/ROOT/INFOBLOK/@NRPACZKI").Value);
+            Assert.Equal(1, doc.SelectNodes("/ROOT/*").Count);
             Assert.Equal(branch.ToString(), fromFile.SelectSingleNode("/ROOT/INFOBLOK/@ID").Value);
+            Assert.NotNull(fromFile.SelectSingleNode("/ROOT/TWG"));
+            Assert.NotNull(fromFile.SelectSingleNode("/ROOT/TWRI/TWR[@GIDNumer='" + twr + "']"));
         }
 
         [Fact]
