@@ -6,7 +6,8 @@
 CREATE TABLE cdn.kgtslownik (
   kslo_id int PRIMARY KEY,
   kslo_nazwa varchar(255) NOT NULL DEFAULT '',
-  kslo_wszystkoplid int NOT NULL DEFAULT 0
+  kslo_wszystkoplid int NOT NULL DEFAULT 0,
+  kslo_wszystkoplparametrid int NOT NULL DEFAULT 0   -- the marketplace parameter the value belongs to
 );
 -- Binary data (pictures, attachments) queued for an e-shop branch: EksportDaneBinarne prepares the
 -- next one, the next EksportXML package carries it and marks it sent.

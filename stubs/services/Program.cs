@@ -3,6 +3,7 @@
 //   /iGaleria24/Service_2_0.asmx       the shop platform (Service_2_0), for DorleDor
 //   /iGaleria24ERP/Service_2_0.asmx    the shop platform's ERP import service (Service_2_0), for DorleDor
 //   /shopsrv                           the e-shop server, for GarleNor
+//   /wszystkopl                        the marketplace's REST API (JSON), for XLWszystkoPL (Marketplace.cs)
 // SOAP 1.1, document/literal, XmlSerializer (what the System.Web.Services proxies send), bound to 127.0.0.1.
 // Settings (environment): SERVICES_HTTP_PORT (8790), SERVICES_HTTPS_PORT (8791; HTTPS that requires a client
 // certificate, for the Secure* calls), SERVICES_DATA (/tmp/branchsynchro-services), and for the central
@@ -23,6 +24,16 @@
 //                                     every other e-shop call must bring that id and hash
 //   eshop/<shopId>/toerp.xml          what the shop holds for the ERP (ReceiveData returns it, UTF-8)
 //   eshop/<shopId>/fromerp/<n>.xml    what the ERP sent (SendData), stored as UTF-8, numbered from 1
+//   wszystkopl/devices/<deviceCode>   a device code: line 1 the seconds it is valid from the file's writing,
+//                                     line 2 (once confirmed) the account owner; used up by the tokens it gives
+//   wszystkopl/sessions/<id>.json     a session: the owner, its access and refresh tokens, address, start, last access
+//   wszystkopl/offers/<id>.json       an offer as sent, with its id (numbered from 1), owner and status
+//                                     (draft/active; anyone may change it, as the marketplace would)
+//   wszystkopl/parameters.json        what offers are described with: {"<list>": [{"id", "name"}], ...}
+//   wszystkopl/categories/<page>.json the categories' pages, from 1: [{"id", "name", "parentId"}]
+//   wszystkopl/categoryparameters/<categoryId>.json
+//                                     a category's parameters: [{"id", "name", "type" (ParameterCreator's
+//                                     type code), "values": [{"id", "name"}] (dictionary values)}]
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -65,6 +76,7 @@ Serve<CentralServer>("/FenlaVexSrv/FenlaVexSrv.asmx");
 Serve<ShopPlatform>("/iGaleria24/Service_2_0.asmx");
 Serve<ErpImport>("/iGaleria24ERP/Service_2_0.asmx");
 Serve<EShopServer>("/shopsrv");
+app.MapMarketplace(new DataFolder(data), "/wszystkopl");
 app.Run();
 
 // The HTTPS certificate for 127.0.0.1, self-signed, made once and kept in the data folder.
