@@ -17,14 +17,13 @@ static class Marketplace
         IResult Error(string code, string message, int status = 400) => Results.Json(new { code, message }, statusCode: status);
         string Random() => RandomNumberGenerator.GetHexString(32, true);
         string Offer(int id) => data.Path("wszystkopl", "offers", id + ".json");
-        IResult File(string path, string empty) => Results.Text(System.IO.File.Exists(path) ? System.IO.File.ReadAllText(path) : empty, "application/json");
+        IResult Served(string path, string empty) => Results.Text(File.Exists(path) ? File.ReadAllText(path) : empty, "application/json");
 
         // The sessions: one file each, found by one of their tokens.
-        JsonObject? Session(string field, string? token) => token is { Length: > 0 }
-            ? Directory.GetFiles(Path.GetDirectoryName(data.Path("wszystkopl", "sessions", "x"))!)
-                .Select(f => JsonNode.Parse(System.IO.File.ReadAllText(f))!.AsObject()).FirstOrDefault(s => (string?)s[field] == token)
-            : null;
-        void Save(JsonObject session) => System.IO.File.WriteAllText(data.Path("wszystkopl", "sessions", session["id"] + ".json"), session.ToJsonString());
+        IEnumerable<JsonObject> Sessions() => Directory.GetFiles(Path.GetDirectoryName(data.Path("wszystkopl", "sessions", "x"))!)
+            .Select(f => JsonNode.Parse(File.ReadAllText(f))!.AsObject());
+        JsonObject? Session(string field, string? token) => token is { Length: > 0 } ? Sessions().FirstOrDefault(s => (string?)s[field] == token) : null;
+        void Save(JsonObject session) => File.WriteAllText(data.Path("wszystkopl", "sessions", session["id"] + ".json"), session.ToJsonString());
         IResult Issue(JsonObject session)
         {
             session["accessToken"] = Random();
@@ -40,11 +39,11 @@ static class Marketplace
             return session;
         }
         IResult Unauthorized() => Error("unauthorized", "Nieprawidłowy lub wygasły token dostępu.", 401);
-        JsonObject? OwnOffer(JsonObject session, int id) => System.IO.File.Exists(Offer(id))
-            && JsonNode.Parse(System.IO.File.ReadAllText(Offer(id)))!.AsObject() is var offer && (string?)offer["owner"] == (string?)session["username"] ? offer : null;
+        JsonObject? OwnOffer(JsonObject session, int id) => File.Exists(Offer(id))
+            && JsonNode.Parse(File.ReadAllText(Offer(id)))!.AsObject() is var offer && (string?)offer["owner"] == (string?)session["username"] ? offer : null;
         IResult Saved(JsonObject offer)
         {
-            System.IO.File.WriteAllText(Offer((int)offer["id"]!), offer.ToJsonString());
+            File.WriteAllText(Offer((int)offer["id"]!), offer.ToJsonString());
             return Results.Json(new { id = offer["id"]!.ToString(), status = (string?)offer["status"], offerLink = prefix + "/offers/" + offer["id"] });
         }
 
@@ -55,13 +54,13 @@ static class Marketplace
         api.MapPost("/token", (JsonObject body, HttpContext http) =>
         {
             var file = data.Path("wszystkopl", "devices", Path.GetFileName((string?)body["deviceCode"] ?? "-"));
-            if (!System.IO.File.Exists(file)) return Error("invalid_grant", "Nieznany kod urządzenia.");
-            var lines = System.IO.File.ReadAllLines(file);
-            if (System.IO.File.GetLastWriteTime(file).AddSeconds(int.Parse(lines[0])) < DateTime.Now)
+            if (!File.Exists(file)) return Error("invalid_grant", "Nieznany kod urządzenia.");
+            var lines = File.ReadAllLines(file);
+            if (File.GetLastWriteTime(file).AddSeconds(int.Parse(lines[0])) < DateTime.Now)
                 return Error("expired_token", "Kod urządzenia wygasł, zanim właściciel konta go potwierdził.");
             if (lines.Length < 2 || lines[1].Length == 0)
                 return Error("authorization_pending", "Właściciel konta nie potwierdził jeszcze urządzenia.");
-            System.IO.File.Delete(file);
+            File.Delete(file);
             return Issue(new JsonObject
             {
                 ["id"] = Random(), ["username"] = lines[1], ["ipAddress"] = http.Connection.RemoteIpAddress?.ToString(),
@@ -73,14 +72,13 @@ static class Marketplace
             Session("refreshToken", (string?)body["refreshToken"]) is { } session ? Issue(session) : Error("invalid_grant", "Nieznany token odświeżania."));
 
         api.MapGet("/sessions", (HttpContext http) => Caller(http) is not { } session ? Unauthorized() : Results.Json(
-            Directory.GetFiles(Path.GetDirectoryName(data.Path("wszystkopl", "sessions", "x"))!)
-                .Select(f => JsonNode.Parse(System.IO.File.ReadAllText(f))!.AsObject()).Where(s => (string?)s["username"] == (string?)session["username"])
+            Sessions().Where(s => (string?)s["username"] == (string?)session["username"])
                 .Select(s => new { id = (string?)s["id"], username = (string?)s["username"], ipAddress = (string?)s["ipAddress"], start = (DateTime)s["start"]!, lastAccess = (DateTime)s["lastAccess"]! })));
 
         api.MapDelete("/session", (HttpContext http) =>
         {
             if (Caller(http) is not { } session) return Unauthorized();
-            System.IO.File.Delete(data.Path("wszystkopl", "sessions", session["id"] + ".json"));
+            File.Delete(data.Path("wszystkopl", "sessions", session["id"] + ".json"));
             return Results.Json(new { code = "ok", message = "Sesja zakończona." });
         });
 
@@ -134,17 +132,17 @@ static class Marketplace
         {
             if (Caller(http) is not { } session) return Unauthorized();
             if (OwnOffer(session, id) == null) return Error("not_found", $"Nie ma oferty o id={id}.", 404);
-            System.IO.File.Delete(Offer(id));
+            File.Delete(Offer(id));
             return Results.Json(new { code = "ok", message = $"Oferta {id} usunięta." });
         });
 
         // What an offer is described with, from files: parameters.json, categories/<page>.json,
         // categoryparameters/<categoryId>.json.
-        api.MapGet("/parameters", (HttpContext http) => Caller(http) == null ? Unauthorized() : File(data.Path("wszystkopl", "parameters.json"), "{}"));
+        api.MapGet("/parameters", (HttpContext http) => Caller(http) == null ? Unauthorized() : Served(data.Path("wszystkopl", "parameters.json"), "{}"));
 
-        api.MapGet("/categories", (int page, HttpContext http) => Caller(http) == null ? Unauthorized() : File(data.Path("wszystkopl", "categories", page + ".json"), "[]"));
+        api.MapGet("/categories", (int page, HttpContext http) => Caller(http) == null ? Unauthorized() : Served(data.Path("wszystkopl", "categories", page + ".json"), "[]"));
 
-        api.MapGet("/categories/{id:int}/parameters", (int id) => System.IO.File.Exists(data.Path("wszystkopl", "categoryparameters", id + ".json"))
-            ? File(data.Path("wszystkopl", "categoryparameters", id + ".json"), "[]") : Error("not_found", $"Nie ma kategorii o id={id}.", 404));
+        api.MapGet("/categories/{id:int}/parameters", (int id) => data.Path("wszystkopl", "categoryparameters", id + ".json") is var path && File.Exists(path)
+            ? Results.Text(File.ReadAllText(path), "application/json") : Error("not_found", $"Nie ma kategorii o id={id}.", 404));
     }
 }
