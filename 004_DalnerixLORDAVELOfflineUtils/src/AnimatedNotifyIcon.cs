@@ -99,8 +99,10 @@ namespace Dalnerix.LORDAVEL.Offline.Utils
 		/// </summary>
 		public void Dispose()
 		{
-			// Only the tray icon is disposed; the timer and the bitmap stay with this object.
+			this.timer.Dispose();
 			this.notifyIcon.Dispose();
+			if (this.animationIcons != null)
+				this.animationIcons.Dispose();
 		}
 
 
@@ -124,10 +126,8 @@ namespace Dalnerix.LORDAVEL.Offline.Utils
 				this.currentIndex = 0;
 			}
 
-			// The handle is taken before the new frame is selected, so the icon shown is the frame
-			// selected on the previous tick.
-			IntPtr hIcon = this.animationIcons.GetHicon();
 			this.animationIcons.SelectActiveFrame(FrameDimension.Time, this.currentIndex);
+			IntPtr hIcon = this.animationIcons.GetHicon();
 			this.notifyIcon.Icon = Icon.FromHandle(hIcon);
 			DestroyIcon(hIcon);
 		}

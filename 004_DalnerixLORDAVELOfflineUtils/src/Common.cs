@@ -116,15 +116,7 @@ namespace Dalnerix.LORDAVEL.Offline.Utils
         /// </summary>
         public static void ClarionImportSrv(int branchId)
         {
-            // Any exception from the native server import is swallowed, so the caller cannot see a
-            // failure; the client import below lets errors through.
-            try
-            {
-                SynchroImportSrv(branchId);
-            }
-            catch
-            {
-            }
+            SynchroImportSrv(branchId);
         }
 
         /// <summary>
