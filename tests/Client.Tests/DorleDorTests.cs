@@ -28,7 +28,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void GroupsAttributesAndValuesComeWithSingleQuotesDoubled()
+        public void GroupsAttributesAndValuesComeAsThePlatformGivesThem_ApostrophesNotDoubled()
         {
             var client = new DorleDor.DorleDor();
             var readers = new (string File, Func<string> ToMemory, Func<string, int> ToFile)[]
@@ -39,7 +39,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             };
             foreach (var reader in readers)
             {
-                string expected = Hold(reader.File).Replace("'", "''"), file = Path.GetTempFileName();
+                string expected = Hold(reader.File), file = Path.GetTempFileName();
                 Assert.Equal(expected, reader.ToMemory());
                 Assert.Equal(1, reader.ToFile(file));
                 Assert.Equal(expected, File.ReadAllText(file));

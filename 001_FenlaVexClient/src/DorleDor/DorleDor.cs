@@ -70,8 +70,7 @@ namespace DorleDor
         }
 
         /// <summary>
-        /// Returns the raw parameter XML. Unlike the category and attribute readers, it does not
-        /// double single quotes.
+        /// Returns the raw parameter XML.
         /// </summary>
         public string ReceiveParametersToMemory(string url)
         {
@@ -178,9 +177,7 @@ namespace DorleDor
                     throw new Exception("Błąd podczas pobierania danych z serwera. Serwer nie zwrócił żadnych parametrów-2.");
                 }
 
-                // Single quotes are doubled, as in SQL string literals. The file and the stored
-                // procedure both receive this doubled text, not the raw XML.
-                returnValue = xmlResult.Xml.OuterXml.Replace("'", "''");
+                returnValue = xmlResult.Xml.OuterXml;
             }
             catch (Exception) { throw; }
 
@@ -192,7 +189,6 @@ namespace DorleDor
             var result = Result.Error;
             try
             {
-                // The text passed on already has its quotes doubled by the memory reader.
                 string XMLParametersStr = ReceiveArticleGroupsToMemory(url, date);
 
                 if (String.IsNullOrEmpty(XMLParametersStr))
@@ -257,7 +253,7 @@ namespace DorleDor
                     throw new Exception("Błąd podczas pobierania danych z serwera. Serwer nie zwrócił żadnych parametrów-2.");
                 }
 
-                returnValue = xmlResult.Xml.OuterXml.Replace("'", "''");
+                returnValue = xmlResult.Xml.OuterXml;
             }
             catch (Exception) { throw; }
 
@@ -333,7 +329,7 @@ namespace DorleDor
                     throw new Exception("Błąd podczas pobierania danych z serwera. Serwer nie zwrócił żadnych parametrów-2.");
                 }
 
-                returnValue = xmlResult.Xml.OuterXml.Replace("'", "''");
+                returnValue = xmlResult.Xml.OuterXml;
             }
             catch (Exception) { throw; }
 
@@ -416,9 +412,8 @@ namespace DorleDor
                 using (Stream xmlRet = cmd.ExecuteStream())
                 {
                     xmlRet.Position = 0;
-                    // The stream is decoded as ISO-8859-1. Characters outside that set do not
-                    // survive the round trip.
-                    using (StreamReader sr = new StreamReader(xmlRet, Encoding.GetEncoding("ISO-8859-1")))
+                    // The stream is decoded as UTF-8, the encoding SQLXML writes it in.
+                    using (StreamReader sr = new StreamReader(xmlRet, Encoding.UTF8))
                     {
                         string strRead = sr.ReadToEnd();
                         // Drops anything before the first '<' so LoadXml sees markup first. If the
@@ -1030,17 +1025,20 @@ namespace DorleDor
                             if (_bPtw)
                             {
                                 SqlCommand cmd = new SqlCommand();
-                                cmd.Connection = new SqlConnection(connStringADO);
-                                cmd.CommandType = CommandType.Text;
-                                cmd.CommandText = "SELECT PcK_iMallSerwer FROM CDN.PicoKonfig WHERE PcK_iMallID = @CustID";
-                                cmd.Parameters.AddWithValue("@CustID", SqlDbType.VarChar);
-                                cmd.Parameters["@CustID"].Value = customerid.ToString();
-                                cmd.Connection.Open();
+                                using (cmd.Connection = new SqlConnection(connStringADO))
+                                {
+                                    cmd.CommandType = CommandType.Text;
+                                    cmd.CommandText = "SELECT PcK_iMallSerwer FROM CDN.PicoKonfig WHERE PcK_iMallID = @CustID";
+                                    cmd.Parameters.AddWithValue("@CustID", SqlDbType.VarChar);
+                                    cmd.Parameters["@CustID"].Value = customerid.ToString();
+                                    cmd.Connection.Open();
 
-                                // If PicoKonfig has no row, ExecuteScalar returns null, ToString
-                                // throws, and this ends the send with no retry.
-                                iGaleria24Service.Url = GetUrl(cmd.ExecuteScalar().ToString());
-                                cmd.Connection.Close();
+                                    // If PicoKonfig has no row, ExecuteScalar returns null, ToString
+                                    // throws, and this ends the send with no retry; the connection
+                                    // is closed either way.
+                                    iGaleria24Service.Url = GetUrl(cmd.ExecuteScalar().ToString());
+                                    cmd.Connection.Close();
+                                }
                                 iGaleria24Service.Timeout = TimeOut;
                             }
                             else
