@@ -24,6 +24,7 @@
 //                                     every other e-shop call must bring that id and hash
 //   eshop/<shopId>/toerp.xml          what the shop holds for the ERP (ReceiveData returns it, UTF-8)
 //   eshop/<shopId>/fromerp/<n>.xml    what the ERP sent (SendData), stored as UTF-8, numbered from 1
+//   eshop/<shopId>/busy               the next SendData is refused with a fault, once (the file is removed)
 //   wszystkopl/devices/<deviceCode>   a device code: line 1 the seconds it is valid from the file's writing,
 //                                     line 2 (once confirmed) the account owner; used up by the tokens it gives
 //   wszystkopl/sessions/<id>.json     a session: the owner, its access and refresh tokens, address, start, last access

@@ -190,10 +190,14 @@ public class EShopServer(DataFolder folder)
         return id;
     }
 
-    /// <summary>Stores what the ERP sent, decoded from the encoding it names, as UTF-8.</summary>
+    /// <summary>Stores what the ERP sent, decoded from the encoding it names, as UTF-8; a shop holding "busy" refuses one call.</summary>
     [OperationContract(Action = Soap.Ns + "SendData")]
-    public void SendData(int shopId, string hash, byte[] data, string encoding) =>
+    public void SendData(int shopId, string hash, byte[] data, string encoding)
+    {
+        var busy = Path.Combine(Shop(shopId, hash), "busy");
+        if (File.Exists(busy)) { File.Delete(busy); throw Soap.Fault("Serwer zajęty, spróbuj ponownie."); }
         File.WriteAllText(folder.Next("eshop", Path.GetFileName(Shop(shopId, hash)), "fromerp"), Encoding.GetEncoding(encoding).GetString(data));
+    }
 
     [OperationContract(Action = Soap.Ns + "ReceiveData")]
     public byte[]? ReceiveData(int shopId, string hash, ReceiveOptions options)

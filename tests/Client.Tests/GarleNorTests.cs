@@ -113,10 +113,11 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
-        public void CreateSendXmlSendsGroupsGoodsBinaryDataAndTheClosingMessage()
+        public void CreateSendXmlSendsGroupsGoodsBinaryDataAndTheClosingMessage_APackageRefusedOnceIsSentWhole()
         {
             var client = Connected();
             int branch = NewBranch(), shop = Registered(client, "hash");
+            File.WriteAllText(Services.DataPath("eshop", shop.ToString(), "busy"), "");
             int twr = Convert.ToInt32(TestDb.Scalar("INSERT INTO cdn.twrkarty (twr_kod, twr_nazwa) VALUES (@p0, 'Towar') RETURNING twr_gidnumer", "T" + branch));
             TestDb.Scalar("INSERT INTO cdn.esklepdanebinarne (edb_picoid, edb_nazwa, edb_dane) VALUES (@p0, 'zdjecie.png', @p1)", branch, new byte[600]);
 

@@ -889,9 +889,8 @@ namespace GarleNor {
                             }
                             try {
                                 // GetLine numbers lines from 1 and returns null past the end. The
-                                // data is decoded here with Encoding.Default, while it is sent as
-                                // UTF-8.
-                                strLine = GetLine(Encoding.Default.GetString(data), line);
+                                // data is decoded as UTF-8, as it is sent.
+                                strLine = GetLine(Encoding.UTF8.GetString(data), line);
                             } catch {
                                 throw new Exception("Wystąpił nieoczekiwany błąd podczas wysyłania danych-OOM:" + ex.Message);
                             }
@@ -901,6 +900,9 @@ namespace GarleNor {
                                 if (multiplyMargins > character)
                                     break;
                             }
+                            // If the scan ran past the start of the line, character is set to
+                            // multiplyMargins so that the Substring start is 0.
+                            if ((character - multiplyMargins) <= 0) { character = multiplyMargins; }
                             throw new Exception("Wystąpił nieoczekiwany błąd podczas wysyłania danych:" + ex.Message + strLine.Substring(character - multiplyMargins));
                         } else {
                             throw new Exception("Wystąpił nieoczekiwany błąd podczas wysyłania danych:" + ex.Message);
@@ -952,14 +954,16 @@ namespace GarleNor {
                     } catch (System.Web.Services.Protocols.SoapException ex) {
                         sw = sw + ex.Message + "\n";
                         done = false;
+                        xmlStream.Position = 0;
                     } catch (TimeoutException ex) {
                         sw = sw + ex.Message + "\n";
                         done = false;
+                        xmlStream.Position = 0;
                     } catch (System.Net.WebException ex) {
                         sw = sw + ex.Message + "\n";
                         done = false;
-                        // Only a WebException rewinds the stream before the retry. SOAP and
-                        // timeout retries send from the position the failed call left behind.
+                        // Every retried failure rewinds the stream, so the retry sends the
+                        // whole package again.
                         xmlStream.Position = 0;
                     } catch (Exception ex) {
                         string parse = "XML parsing: line";
