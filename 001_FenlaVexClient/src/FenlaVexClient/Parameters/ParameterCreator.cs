@@ -93,13 +93,13 @@ namespace FenlaVexClient.Parameters
         }
 
         /// <summary>
-        /// Blank entries are skipped, so "3, ,7" becomes "3,7"; null or empty gives an empty
-        /// string.
+        /// Blank entries are skipped, so "3, ,7" becomes "3,7"; no id at all gives "NULL", so the
+        /// IN list stays valid and matches no row.
         /// </summary>
         private static string ToSqlIdList(string parameterString)
         {
             if (string.IsNullOrEmpty(parameterString))
-                return string.Empty;
+                return "NULL";
 
             List<string> ids = new List<string>();
             foreach (string part in parameterString.Split(','))
@@ -108,7 +108,7 @@ namespace FenlaVexClient.Parameters
                 if (trimmed.Length > 0)
                     ids.Add(Convert.ToInt32(trimmed, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture));
             }
-            return string.Join(",", ids);
+            return ids.Count > 0 ? string.Join(",", ids) : "NULL";
         }
 
         /// <summary>
