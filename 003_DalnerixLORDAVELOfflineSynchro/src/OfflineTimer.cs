@@ -86,12 +86,17 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
         private void OfflineTimer_Elapsed(Object sender, System.Timers.ElapsedEventArgs e)
         {
             // The delegate runs synchronously on the timer thread, always in Main mode.
-            synchroDelegate.DynamicInvoke(SynchroMode.Auto);
-                
-            // After Stop, running is false, so the timer is not re-armed once the current run
-            // ends.
-            if (running)
-                Continue();
+            try
+            {
+                synchroDelegate.DynamicInvoke(SynchroMode.Auto);
+            }
+            finally
+            {
+                // The timer is re-armed even when the run throws. After Stop, running is false,
+                // so the timer is not re-armed once the current run ends.
+                if (running)
+                    Continue();
+            }
         }
 
         #endregion Methods

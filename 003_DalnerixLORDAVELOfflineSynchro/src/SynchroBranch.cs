@@ -126,14 +126,23 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 SynchroEventArgs e = new SynchroEventArgs(branch.PicoID, branch.BranchType, (SynchroMode)o, DateTime.Now);
                 OnBegin(e);
 
-                Synchronize((SynchroMode)o);
+                try
+                {
+                    Synchronize((SynchroMode)o);
+                }
+                catch (Exception ex)
+                {
+                    // A failure the steps do not catch themselves, e.g. the log could not be
+                    // started or saved, is shown as theirs are, and the run still ends.
+                    System.Windows.Forms.MessageBox.Show(ex.Message, "Administrator oddziałów", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                }
 
                 e.EndTime = DateTime.Now;
                 OnEnd(e);
             }
 
-            // The end event is set on every normal path, including skipped branches. Otherwise
-            // WaitAll in SynchroBranchCollection would never return.
+            // The end event is set on every path, including skipped and failed branches.
+            // Otherwise WaitAll in SynchroBranchCollection would never return.
             synchroEndEvent.Set();
         }
 
@@ -197,6 +206,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             }
             catch (Exception ex)
             {
+                log.Add(SynchroLogStatus.Error, ex.Message);
                 // MessageBox.Show blocks this worker thread until the operator closes it, so the
                 // collection's WaitAll does not finish until then.
                 System.Windows.Forms.MessageBox.Show(ex.Message, "Administrator oddziałów", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -302,6 +312,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             }
             catch (Exception ex)
             {
+                log.Add(SynchroLogStatus.Error, ex.Message);
                 System.Windows.Forms.MessageBox.Show(ex.Message, "Administrator oddziałów", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
             finally
@@ -388,6 +399,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             }
             catch (Exception ex)
             {
+                log.Add(SynchroLogStatus.Error, ex.Message);
                 System.Windows.Forms.MessageBox.Show(ex.Message, "Administrator oddziałów", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
         }
@@ -416,10 +428,14 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             // The mask is stored on the branch object, so a later ExportAltumFile(mode) reuses it.
             altumBranch.ExportOptionMask = exportOptionMask;
 
-            // Opens its own log record and replaces the log field. When called from Synchronize,
-            // later entries go to this record, not the one started there.
-            this.log = new SynchroLogBuilder(altumBranch.PicoID, mode);
-            this.branch.LogId = this.log.Start();
+            // Called from Synchronize, it writes to the log record started there, which Synchronize
+            // stops; called alone, it opens its own record and stops it below.
+            bool ownLog = this.log == null;
+            if (ownLog)
+            {
+                this.log = new SynchroLogBuilder(altumBranch.PicoID, mode);
+                this.branch.LogId = this.log.Start();
+            }
 
             string xloFile = altumBranch.DefaultInputFileName + ".xlo";
 
@@ -440,7 +456,8 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             {
                 this.log.Add(SynchroLogStatus.Error, ex.Message);
             }
-            this.log.Stop();
+            if (ownLog)
+                this.log.Stop();
             // The value is always 0; failures are visible only in the log.
             return retVal;
         }

@@ -116,6 +116,8 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             // Blocks until every branch has finished. WaitAll accepts at most 64 handles, so the
             // collection must not hold more branches than that.
             WaitHandle.WaitAll(manualResetEvents);
+            foreach (ManualResetEvent manualResetEvent in manualResetEvents)
+                manualResetEvent.Close();
         }
 
         #endregion Methods

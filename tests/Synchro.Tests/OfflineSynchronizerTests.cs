@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Dalnerix.LORDAVEL.Offline.DataAccess.Common;
 using Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess;
 using Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects;
@@ -68,6 +69,48 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
+        public void Timer_WhenTheRunThrows_ArmsTheNextRun()
+        {
+            Type timerType = typeof(OfflineSynchronizer).Assembly.GetType("Dalnerix.LORDAVEL.Offline.Synchro.OfflineTimer");
+            int runs = 0;
+            SynchroDelegate failing = mode => { Interlocked.Increment(ref runs); throw new InvalidOperationException("run"); };
+            object timer = Activator.CreateInstance(timerType, DayFrom, DayTo, TimeSpan.FromSeconds(1), failing);
+
+            timerType.GetMethod("Start", Type.EmptyTypes).Invoke(timer, null);
+            Thread.Sleep(4000);
+            timerType.GetMethod("Stop", Type.EmptyTypes).Invoke(timer, null);
+
+            Assert.True(runs >= 2, "runs " + runs);
+        }
+
+        [Fact]
+        public void Synchronize_WhenTheLogCannotBeSaved_ShowsTheErrorAndEndsTheRun()
+        {
+            TestDb.Use();
+            int id = Stand.Branch(BranchType.XLClient, Auto, AutoHere);
+            SynchroBranch branch = new SynchroBranch(BranchDA.SelectSynchronizableXLClientBranches().Find(b => b.PicoID == id));
+            ManualResetEvent end = new ManualResetEvent(false);
+            int ended = 0;
+            branch.SynchroEndEvent = end;
+            branch.End += (s, e) => ended++;
+            List<string> boxes = new List<string>();
+            // The database does not answer during the run.
+            DB.ConnectionString = DB.ConnectionString.Replace("Database=" + TestDb.Name, "Database=" + TestDb.Name + "_brak");
+            try
+            {
+                Task run = Task.Run(() => branch.Synchronize((object)SynchroMode.Manual));
+                for (int i = 0; i < 300 && !run.IsCompleted; i++, Thread.Sleep(100))
+                    boxes.AddRange(Stand.CloseMessageBoxes());
+                Assert.Equal(TaskStatus.RanToCompletion, run.Status);
+            }
+            finally { TestDb.Use(); }
+
+            Assert.True(end.WaitOne(0));
+            Assert.Equal(1, ended);
+            Assert.Contains("Administrator oddziałów", boxes);
+        }
+
+        [Fact]
         public void Start_XLClientBranch_ReceivesItsPackageFromTheCentreAndImportsIt()
         {
             TestDb.Use();
@@ -84,10 +127,11 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             Assert.Single(ended);
             Assert.Equal(BranchType.XLClient, ended[0].BranchType);
             Assert.Equal(1L, TestDb.Scalar("SELECT count(*) FROM cdn.picoimportxmlcli WHERE pcc_xml::text LIKE @p0 AND pcc_xml::text NOT LIKE '%TRNI%'", "%C" + id + "%"));
-            // The ERP's import engine ran for the branch and the run logged no error.
+            // The ERP's import engine ran for the branch; the one error the run logged is the export's
+            // after it (it needs SQL Server), also shown in a box.
             Assert.Contains("Import danych oddziału nr " + id + " (oddział)", File.ReadAllText(Environment.GetEnvironmentVariable("ERP_EVENTS_FILE")));
-            Assert.Equal(0L, TestDb.Scalar("SELECT count(*) FROM cdn.picologwpisy w JOIN cdn.piconaglowki n ON n.pcn_id = w.pcw_pcnid WHERE n.pcn_pckid = @p0 AND w.pcw_status >= 2", id));
-            Assert.Contains("Administrator oddziałów", boxes); // the export after it needs SQL Server
+            Assert.Equal("1.", TestDb.Scalar("SELECT string_agg(left(w.pcw_opis, 2), '|') FROM cdn.picologwpisy w JOIN cdn.piconaglowki n ON n.pcn_id = w.pcw_pcnid WHERE n.pcn_pckid = @p0 AND w.pcw_status >= 2", id));
+            Assert.Contains("Administrator oddziałów", boxes);
         }
     }
 }
