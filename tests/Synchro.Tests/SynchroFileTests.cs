@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Dalnerix.LORDAVEL.Offline.DataAccess.Common;
 using Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects;
 using Dalnerix.LORDAVEL.Offline.Synchro;
@@ -12,21 +13,27 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
 {
     public class SynchroFileTests
     {
-        // The archive's name holds the date as the culture writes it: the ERP's Polish one.
-        public SynchroFileTests() { Thread.CurrentThread.CurrentCulture = new CultureInfo("pl-PL"); }
+        // The archive's name must not depend on the culture: en-US writes dates with slashes.
+        public SynchroFileTests() { Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US"); }
 
         static string NewDir() { return Directory.CreateDirectory(Path.Combine(Stand.Dir, Path.GetRandomFileName())).FullName; }
 
         [Fact]
-        public void SplitXmlSynchroFileRetail_PutsDocumentsInTheSecondFileAndTheInfoBlockInBoth()
+        public void SplitXmlSynchroFile_BothForms_PutDocumentsInTheSecondFileAndTheInfoBlockInBoth()
         {
             string dir = NewDir(), input = Path.Combine(dir, "in.xml"), first = Path.Combine(dir, "1.xml"), second = Path.Combine(dir, "2.xml");
-            File.WriteAllText(input, "<ROOT><INFOBLOK A=\"1\"/><KNT K=\"1\"/><TRNI Typ=\"2\"><TRN N=\"1\"/><TRN N=\"2\"/></TRNI><ZANI/></ROOT>");
+            // A comment and a processing instruction between the elements; a container attribute with & < '.
+            File.WriteAllText(input, "<ROOT><INFOBLOK A=\"1\"/><!-- paczka --><KNT K=\"1\"/><?xl 1?><TRNI Typ=\"2 &amp; &lt;3'\"><TRN N=\"1\"/><TRN N=\"2\"/></TRNI><ZANI/></ROOT>");
 
-            SynchroFile.SplitXmlSynchroFileRetail(input, first, second);
+            Assert.True(Task.Run(() => SynchroFile.SplitXmlSynchroFileRetail(input, first, second)).Wait(20000), "the retail split does not end");
 
             Assert.Equal("<ROOT><INFOBLOK A=\"1\" /><KNT K=\"1\" /></ROOT>", File.ReadAllText(first));
-            Assert.Equal("<ROOT><INFOBLOK A=\"1\" /><TRNI Typ='2'><TRN N=\"1\" /><TRN N=\"2\" /></TRNI><ZANI /></ROOT>", File.ReadAllText(second));
+            Assert.Equal("<ROOT><INFOBLOK A=\"1\" /><TRNI Typ='2 &amp; &lt;3&apos;'><TRN N=\"1\" /><TRN N=\"2\" /></TRNI><ZANI /></ROOT>", File.ReadAllText(second));
+
+            Assert.True(Task.Run(() => SynchroFile.SplitXmlSynchroFile(input, first, second)).Wait(20000), "the split does not end");
+
+            Assert.Equal("<ROOT><INFOBLOK A=\"1\" /><KNT K=\"1\" /></ROOT>", File.ReadAllText(first));
+            Assert.Equal("<ROOT><INFOBLOK A=\"1\" /><TRNI Typ=\"2 &amp; &lt;3'\"><TRN N=\"1\" /><TRN N=\"2\" /></TRNI><ZANI /></ROOT>", File.ReadAllText(second));
         }
 
         [Fact]
