@@ -114,6 +114,9 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             Int32 status = 0;
             // Stays -1 until XLLogin succeeds; the catch block logs out only when it is 0.
             Int32 statusLogin = -1;
+            // Set when this call starts the log for an import that does not stop it itself (the
+            // EShop and iMall24 imports do); the log is then stopped before returning.
+            bool stopLog = false;
 
             connString = UsunKlamryZHasla(connString);
 
@@ -146,6 +149,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 if (logId == 0)
                 {
                     logId = _synchroLog.Start();
+                    stopLog = branch.BranchType != BranchType.EShop && branch.BranchType != BranchType.iMall24;
                 }
                 else
                 {
@@ -218,16 +222,26 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                             xmlFile = altumBranch.DefaultOutputFileName + ".xml";
                             Common.UnCompressFile(fileName, xmlFile);
                         }
-                        // Only the first temp file is imported; the second is left on disk.
-                        SynchroFile.SplitXmlSynchroFileRetail(xmlFile, xmlTmpFile1, xmlTmpFile2);
-                        String xml_data = File.ReadAllText(xmlTmpFile1, Encoding.UTF8);
-                        status = SynchroFileDA.SQLImportXmlSrv(branch.PicoID, xml_data, branch.LogId);
-                        if (File.Exists(xmlTmpFile1))
+                        try
                         {
-                            File.Delete(xmlTmpFile1);
+                            // Only the first temp file is imported; the second is left on disk.
+                            SynchroFile.SplitXmlSynchroFileRetail(xmlFile, xmlTmpFile1, xmlTmpFile2);
+                            String xml_data = File.ReadAllText(xmlTmpFile1, Encoding.UTF8);
+                            status = SynchroFileDA.SQLImportXmlSrv(branch.PicoID, xml_data, branch.LogId);
                         }
-                        // Deletes the file that was imported, which is the caller's own file when
-                        // it was not .xlo.
+                        finally
+                        {
+                            if (File.Exists(xmlTmpFile1))
+                            {
+                                File.Delete(xmlTmpFile1);
+                            }
+                            // The file unpacked from .xlo is deleted even when the import fails.
+                            if (xmlFile != fileName && File.Exists(xmlFile))
+                            {
+                                File.Delete(xmlFile);
+                            }
+                        }
+                        // Deletes the caller's own file (not .xlo) once it was imported.
                         if (File.Exists(xmlFile))
                         {
                             File.Delete(xmlFile);
@@ -255,12 +269,18 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                         }
                         // Mobile sales uses the non-retail split, and unlike Altum it keeps the
                         // imported xml file.
-                        SynchroFile.SplitXmlSynchroFile(xmlFile, xmlTmpFile1, xmlTmpFile2);
-                        String xml_data = File.ReadAllText(xmlTmpFile1, Encoding.UTF8);
-                        status = SynchroFileDA.SQLImportXmlSrv(branch.PicoID, xml_data, branch.LogId);
-                        if (File.Exists(xmlTmpFile1))
+                        try
                         {
-                            File.Delete(xmlTmpFile1);
+                            SynchroFile.SplitXmlSynchroFile(xmlFile, xmlTmpFile1, xmlTmpFile2);
+                            String xml_data = File.ReadAllText(xmlTmpFile1, Encoding.UTF8);
+                            status = SynchroFileDA.SQLImportXmlSrv(branch.PicoID, xml_data, branch.LogId);
+                        }
+                        finally
+                        {
+                            if (File.Exists(xmlTmpFile1))
+                            {
+                                File.Delete(xmlTmpFile1);
+                            }
                         }
                     }
                 }
@@ -279,6 +299,8 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 if (statusLogin == 0)
                     login.XLLogout();
             }
+            if (stopLog)
+                _synchroLog.Stop();
 
             return status;
         }

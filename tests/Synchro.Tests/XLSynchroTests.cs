@@ -15,6 +15,12 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             return (string)TestDb.Scalar("SELECT string_agg(pci_xml::text, '') FROM cdn.picoimportxml WHERE pci_pckid = @p0", branch);
         }
 
+        /// <summary>The branch's log runs not yet stopped (status 4).</summary>
+        static long Running(int branch)
+        {
+            return (long)TestDb.Scalar("SELECT count(*) FROM cdn.piconaglowki WHERE pcn_pckid = @p0 AND pcn_status = 4", branch);
+        }
+
         [Fact]
         public void ImportXml_AltumXlo_UnpacksSplitsAndImportsTheFirstPart()
         {
@@ -29,6 +35,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
             Assert.Contains("Akronim=\"K1\"", Imported(branch));
             Assert.DoesNotContain("TRN", Imported(branch));
             Assert.False(File.Exists(Path.Combine(Stand.Folder(branch), "od_" + Stand.Centre(branch) + ".xml")));
+            Assert.Equal(0L, Running(branch));
         }
 
         [Fact]
@@ -54,6 +61,7 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
 
             Assert.Equal(-1, new XLSynchro().ImportXml(TestDb.Use(), 0, branch, (int)SynchroMode.Manual, missing, 0));
             Assert.Contains("Nie znaleziono pliku " + missing, Stand.Log(branch));
+            Assert.Equal(0L, Running(branch));
         }
     }
 }
