@@ -217,11 +217,10 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 DataTable dtAdress = new DataTable("Address");
                 db.FillDT(dtAdress);
 
-                // Quotes are doubled to form valid DataTable.Select literals. Nazwa2, Miasto, KodP
-                // and Ulica are not null-checked here, so a missing attribute throws. Only
-                // Telefon1 falls back to an empty string.
-                string filter = "KnA_Nazwa1 = '" + _AdresInfo.Nazwa1.Replace("'", "''") + "' AND KnA_Nazwa2 = '" + _AdresInfo.Nazwa2.Replace("'", "''") + "' AND KnA_Miasto = '" + _AdresInfo.Miasto.Replace("'", "''") + "' " +
-                                 "AND KnA_KodP = '" + _AdresInfo.KodP.ToString().Replace("'", "''") + "' AND KnA_Ulica = '" + _AdresInfo.Ulica.Replace("'", "''") + "' AND KnA_Telefon1 = '" + (_AdresInfo.Telefon1 ?? "").Replace("'", "''") + "'"; 
+                // Quotes are doubled to form valid DataTable.Select literals. A missing attribute
+                // leaves its field null, which is compared as an empty string.
+                string filter = "KnA_Nazwa1 = '" + (_AdresInfo.Nazwa1 ?? "").Replace("'", "''") + "' AND KnA_Nazwa2 = '" + (_AdresInfo.Nazwa2 ?? "").Replace("'", "''") + "' AND KnA_Miasto = '" + (_AdresInfo.Miasto ?? "").Replace("'", "''") + "' " +
+                                 "AND KnA_KodP = '" + (_AdresInfo.KodP ?? "").Replace("'", "''") + "' AND KnA_Ulica = '" + (_AdresInfo.Ulica ?? "").Replace("'", "''") + "' AND KnA_Telefon1 = '" + (_AdresInfo.Telefon1 ?? "").Replace("'", "''") + "'"; 
                 DataRow[] dataRows = dtAdress.Select(filter);
                 
                 if (dataRows.Length != 0)

@@ -583,10 +583,9 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                         tmpStawkaPod = Convert.ToInt32(dt.Select("1=1")[0].ItemArray.GetValue(0));
                     }
 
-                    // This net computation is overwritten by the Wartosc = p_cost assignment
-                    // further down.
+                    // A net order books the cost without VAT, a gross order as sent.
                     if(zamNag.FlagaNB == "N")
-                        zamElem.Wartosc = Convert.ToString(decimal.Parse(p_cost, System.Globalization.CultureInfo.InvariantCulture)/(decimal.One + (tmpStawkaPod/100)));
+                        zamElem.Wartosc = Convert.ToString(decimal.Parse(p_cost, System.Globalization.CultureInfo.InvariantCulture)/(decimal.One + (tmpStawkaPod/100)), System.Globalization.CultureInfo.InvariantCulture);
                     else
                         zamElem.Wartosc = p_cost;
 
@@ -596,7 +595,6 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                     zamElem.TwrNumer = branch.DeliveryCostService.GidNumer;
                     zamElem.TwrLp = 0;
                     zamElem.Ilosc = "1";
-                    zamElem.Wartosc = p_cost;
                     zamElem.CenaOferowana = p_cost;
                     zamElem.Waluta = currency;
                     zamElem.Nazwa = deliveryType;
@@ -661,6 +659,10 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             catch (Exception e)
             {
                 log.Add(SynchroLogStatus.Error, "Błąd podczas dodawnia zamówienia o ID=" + zamNag.DokumentObcy + " - " + e.Message);
+                // An order header already opened is discarded, so no document stays open in the
+                // API session.
+                if (handleZamNag != 0)
+                    cdn_api.cdn_api.XLZamknijDokumentZam(handleZamNag, new XLZamkniecieDokumentuZamInfo_20230() { Wersja = 20230, TrybZamkniecia = -1 });
                 // The error is logged with the shop order ID and then rethrown to the caller.
                 // throw e resets the stack trace.
                 throw e;
@@ -754,9 +756,8 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             {
                 
                 object result = dbSQL.ExecS();
-                // A query that returns no row may give null rather than DBNull, and
-                // Convert.ToInt32(null) returns 0.
-                if (result != DBNull.Value)
+                // A query that returns no row gives null, and then the registry is consulted.
+                if (result != null && result != DBNull.Value)
                     return Convert.ToInt32(result);
                 try
                 {

@@ -80,20 +80,19 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                         sqlSelectAddress.FillDT(dtAddress);
 
                         // This is a DataTable.Select filter, not SQL. Single quotes are doubled so
-                        // a value like O'Neil becomes O''Neil and stays a literal. Nazwa1, Nazwa2,
-                        // Miasto and Ulica are used without a null guard, so they must be non-null
-                        // or a NullReferenceException leaves this method.
+                        // a value like O'Neil becomes O''Neil and stays a literal. A field the
+                        // message left unset (null) is compared as an empty string.
                         string searchAddressQuery = "";
                         if (_AdresInfo.Wysylkowy == 1)
                         {
                             // Shipping addresses must also match on e-mail. A null e-mail is
                             // compared as an empty string, so it matches only rows whose e-mail is
                             // empty.
-                            searchAddressQuery = "KnA_Nazwa1 = '" + _AdresInfo.Nazwa1.Replace("'", "''") + "' AND KnA_Nazwa2 = '" + _AdresInfo.Nazwa2.Replace("'", "''") + "' AND KnA_Miasto = '" + _AdresInfo.Miasto.Replace("'", "''") + "' AND KnA_KodP = '" + _AdresInfo.KodP.ToString() + "' AND KnA_Ulica = '" + _AdresInfo.Ulica.Replace("'", "''") + "' AND KnA_NipE = '" + (_AdresInfo.NipE ?? string.Empty).Replace("'", "''") + "' AND KnA_Email = '" + (_AdresInfo.EMail ?? string.Empty).Replace("'", "''") + "'";
+                            searchAddressQuery = "KnA_Nazwa1 = '" + (_AdresInfo.Nazwa1 ?? string.Empty).Replace("'", "''") + "' AND KnA_Nazwa2 = '" + (_AdresInfo.Nazwa2 ?? string.Empty).Replace("'", "''") + "' AND KnA_Miasto = '" + (_AdresInfo.Miasto ?? string.Empty).Replace("'", "''") + "' AND KnA_KodP = '" + (_AdresInfo.KodP ?? string.Empty) + "' AND KnA_Ulica = '" + (_AdresInfo.Ulica ?? string.Empty).Replace("'", "''") + "' AND KnA_NipE = '" + (_AdresInfo.NipE ?? string.Empty).Replace("'", "''") + "' AND KnA_Email = '" + (_AdresInfo.EMail ?? string.Empty).Replace("'", "''") + "'";
                         }
                         else
                         {
-                            searchAddressQuery = "KnA_Nazwa1 = '" + _AdresInfo.Nazwa1.Replace("'", "''") + "' AND KnA_Nazwa2 = '" + _AdresInfo.Nazwa2.Replace("'", "''") + "' AND KnA_Miasto = '" + _AdresInfo.Miasto.Replace("'", "''") + "' AND KnA_KodP = '" + _AdresInfo.KodP.ToString() + "' AND KnA_Ulica = '" + _AdresInfo.Ulica.Replace("'", "''") + "' AND KnA_NipE = '" + (_AdresInfo.NipE ?? string.Empty).Replace("'", "''") + "'";
+                            searchAddressQuery = "KnA_Nazwa1 = '" + (_AdresInfo.Nazwa1 ?? string.Empty).Replace("'", "''") + "' AND KnA_Nazwa2 = '" + (_AdresInfo.Nazwa2 ?? string.Empty).Replace("'", "''") + "' AND KnA_Miasto = '" + (_AdresInfo.Miasto ?? string.Empty).Replace("'", "''") + "' AND KnA_KodP = '" + (_AdresInfo.KodP ?? string.Empty) + "' AND KnA_Ulica = '" + (_AdresInfo.Ulica ?? string.Empty).Replace("'", "''") + "' AND KnA_NipE = '" + (_AdresInfo.NipE ?? string.Empty).Replace("'", "''") + "'";
                         }
 
                         // The phone condition is skipped only for an exact empty string. A null
@@ -102,15 +101,15 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
 
                         DataRow[] addresses = dtAddress.Select(searchAddressQuery);
 
-                        // When several rows match, the first row returned by Select is the one
-                        // reused.
+                        // When several rows match, a type 896 row is preferred: the matches are
+                        // ordered by type, 896 before 864, and the first one is reused.
                         if (addresses.Length > 0)
                         {
                             addressExist = true;
 
                             if (addresses.Length > 1)
                             {
-                                dtAddress.Select("KnA_GIDTyp = 896");
+                                addresses = dtAddress.Select(searchAddressQuery, "KnA_GIDTyp DESC");
                             }
 
                             // Column positions follow the SELECT list: 0 is GIDTyp, 1 is GIDNumer

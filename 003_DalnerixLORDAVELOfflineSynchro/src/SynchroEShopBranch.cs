@@ -346,8 +346,9 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 else
                 {
                     // In this branch the number from the PicoLog link is what gets updated and
-                    // confirmed.
-                    KntSQLInfo.GIDNumer = customerID;
+                    // confirmed; without a link, the positive GIDNumer the message carried.
+                    if (customerID != 0)
+                        KntSQLInfo.GIDNumer = customerID;
                     this.UpdateCustomer(KntSQLInfo);
                     this.UpdateConfirmation(clientID, XL_TYP_KNT, KntSQLInfo.GIDNumer, KntSQLInfo.Akronim, 0);
                 }

@@ -79,6 +79,34 @@ namespace Dalnerix.LORDAVEL.Offline.Tests
         }
 
         [Fact]
+        public void ImportXml_EShop_CustomerByNumberAddressWithoutName2NetShipping_BrokenOrderNotLeftOpen()
+        {
+            int product = Stand.Int("INSERT INTO cdn.twrkarty (twr_kod, twr_nazwa) VALUES ('KUBEK', 'Kubek') RETURNING twr_gidnumer");
+            int delivery = Stand.Int("INSERT INTO cdn.twrkarty (twr_kod, twr_nazwa, twr_typ) VALUES ('DOSTAWA', 'Dostawa', 4) RETURNING twr_gidnumer");
+            int known = Stand.Int("INSERT INTO cdn.kntkarty (knt_akronim) VALUES (@p0) RETURNING knt_gidnumer", "ZNANY" + product);
+            string order = "<ZAMI><ZAM ID=\"{0}\" KntID=\"511\" FormaPlID=\"3\" FormaPl=\"Przelew\" Waluta=\"PLN\" Typ=\"1\" Dokument=\"FS\" KosztPrzesylki=\"12.30\" " +
+                "KntNazwa1=\"Jan Kowalski\" KntUlica=\"Polna\" KntKodP=\"30-001\" KntMiasto=\"Kraków\" KntDocNazwa1=\"Jan Kowalski\" KntDocUlica=\"Morska 1\" KntDocKodP=\"80-001\" KntDocMiasto=\"Gdańsk\">" +
+                "<ZAE EID=\"{1}\" TwrID=\"" + product + "\" TwrNazwa=\"Kubek\" Ilosc=\"2\" Wartosc=\"40.00\" JM=\"szt\" JMZ=\"szt\"/></ZAM></ZAMI>";
+            int branch = Shop("<ROOT><INFOBLOK/><KNTI><KNT ID=\"511\" GIDNumer=\"" + known + "\" Nazwa1=\"Jan Kowalski\" Ulica=\"Polna\" NrBudynek=\"5\" Miasto=\"Kraków\" KodP=\"30-001\" NIP=\"\" Email=\"\"/></KNTI>" +
+                "<KNAI><KNA ID=\"511\" Nazwa=\"Jan\" Ulica=\"Leśna 2\" KodP=\"00-001\" Miasto=\"Warszawa\"/></KNAI>" + string.Format(order, 711, 811) + "</ROOT>", delivery);
+
+            int log = new XLSynchro().ImportXml(TestDb.Use(), Session(), branch, (int)SynchroMode.Manual, "", 0);
+
+            Assert.True(log > 0, Stand.Log(branch));
+            Assert.Equal(known, Stand.Int("SELECT pcl_obinumer FROM cdn.picolog WHERE pcl_pckid = @p0 AND pcl_obityp = 32 AND pcl_obiektid = 511", branch));
+            Assert.Equal("Polna 5", TestDb.Scalar("SELECT knt_ulica FROM cdn.kntkarty WHERE knt_gidnumer = @p0", known));
+            Assert.Equal("Leśna 2", TestDb.Scalar("SELECT kna_ulica FROM cdn.kntadresy WHERE kna_kntnumer = @p0 AND kna_miasto = 'Warszawa'", known));
+            Assert.Equal(10m, TestDb.Scalar("SELECT zae_wartosc FROM cdn.zamelem JOIN cdn.zamnag ON zan_gidnumer = zae_gidnumer WHERE zan_pckid = @p0 AND zan_odddokid = 711 AND zae_twrnumer = @p1", branch, delivery));
+
+            string held = Path.Combine(Stand.Services, "eshop", TestDb.Scalar("SELECT pck_isklepid FROM cdn.picokonfig WHERE pck_picoid = @p0", branch).ToString(), "toerp.xml");
+            File.WriteAllText(held, "<ROOT><INFOBLOK/>" + string.Format(order, 712, "x") + "</ROOT>");
+            new XLSynchro().ImportXml(TestDb.Use(), Session(), branch, (int)SynchroMode.Manual, "", 0);
+
+            Assert.Contains("Błąd podczas dodawnia zamówienia o ID=712", Stand.Log(branch));
+            Assert.Equal(0L, TestDb.Scalar("SELECT count(*) FROM cdn.zamnag WHERE zan_kntnumer = @p0 AND zan_odddokid = 712", known));
+        }
+
+        [Fact]
         public void ExportXml_EShop_SendsTheExportToTheShop()
         {
             int branch = Shop("<ROOT/>", 0);
