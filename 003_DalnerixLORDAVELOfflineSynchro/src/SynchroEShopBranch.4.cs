@@ -194,12 +194,6 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             ZgodaZalaczniki Zalacznik = null;
             try
             {
-                string sTmp = "";
-                sTmp = xmlReader.GetAttribute("ID");
-                // This overwrites the consent's own ID with the attachment's ID, so after the
-                // attachments are read Zgoda.ID holds the ID of the last attachment read.
-                Zgoda.ID = (sTmp == null ? Guid.Empty : new Guid(sTmp));
-
                 Zalacznik = new ZgodaZalaczniki
                 {
                     Nazwa = (xmlReader.GetAttribute("Nazwa") == null ? xmlReader.GetAttribute("PdfNazwa") : xmlReader.GetAttribute("Nazwa")),
