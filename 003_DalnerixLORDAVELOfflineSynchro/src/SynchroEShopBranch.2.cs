@@ -25,8 +25,8 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             if (KnsSyncID < 0 )
             {
                 // On the PSQL path the query returns a plain result set instead of assigning
-                // output parameters. ExecNonQuery still runs it, so only the output-parameter path
-                // fills the values read below.
+                // output parameters; Npgsql fills the output parameters from the columns of its
+                // first row, in order.
                 if (DB.IsPSQL)
                 {
                     SQL = string.Format("SELECT KnS_KntNumer, KnS_KntLp FROM CDN.KntOsoby JOIN CDN.PicoLog ON PCL_ObiNumer = KnS_SyncID AND PCL_ObiTyp = " + ((short)ObiektyTypy.EOUzytkownik).ToString() + " AND PCL_PckId = {0} WHERE PCL_ObiektId = {1}",
@@ -463,8 +463,8 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                 }
                 using (DBText db = new DBText(SQL))
                 {
-                    // On the PSQL path the scalar is not assigned to @KntID, so this output stays
-                    // DBNull and the method returns 0.
+                    // On the PSQL path Npgsql fills this output from the selected value; it stays
+                    // DBNull only when no row comes back.
                     IDbDataParameter KntID = DB.UtworzParametr("@KntID", DbType.Int32, 4, DBNull.Value, "", db.Cmd, DataRowVersion.Current);
                     KntID.Direction = ParameterDirection.Output;
 
@@ -508,8 +508,8 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
         }
 
         /// <summary>
-        /// Returns the operator GID for the current API session. On PSQL, or when no session row
-        /// exists, the output stays DBNull and Convert.ToInt32 of DBNull throws.
+        /// Returns the operator GID for the current API session, or 0 when no session row with an
+        /// operator card exists.
         /// </summary>
         private int GetOperatorID()
         {
@@ -535,7 +535,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
 
                 db.ExecNonQuery();
 
-                return Convert.ToInt32(GIDNumer.Value);
+                return GIDNumer.Value == DBNull.Value ? 0 : Convert.ToInt32(GIDNumer.Value);
             }
         }
     }
