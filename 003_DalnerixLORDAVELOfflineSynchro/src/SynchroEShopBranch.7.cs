@@ -267,7 +267,7 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                     }
                 }
             }
-            catch (EncoderFallbackException ex)
+            catch (Exception ex)
             {
                 log.Add(SynchroLogStatus.Error, "Błąd podczas dodawnia reklamacji - " + ex.Message);
                 throw ex;

@@ -67,8 +67,9 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
         public int ExportXml(int exportOptionMask, int _eShopId, string _eShopHash)
         {
             // The log is started only when it does not yet have an ID, which lets this export join
-            // a log that a caller has already opened.
-            if (log.LogId == 0)
+            // a log that a caller has already opened; only a log started here is stopped here.
+            bool logStarted = log.LogId == 0;
+            if (logStarted)
             {
                 log.Start();
             }
@@ -87,7 +88,8 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
             finally 
             {
                 log.CloseGroup();
-                log.Stop();       
+                if (logStarted)
+                    log.Stop();
             }
         }
 

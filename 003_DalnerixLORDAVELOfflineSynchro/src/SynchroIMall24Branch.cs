@@ -675,9 +675,9 @@ namespace Dalnerix.LORDAVEL.Offline.Synchro
                         AdresyZgodne = true;
                         if (foundRows.Length > 1)
                         {
-                            // The result of this select is discarded; the first matching row is
-                            // used anyway.
-                            adrTable.Select("KnA_GIDTyp = 896");
+                            // A type 896 row is preferred: the matches are ordered by type, 896
+                            // before 864, and the first one is used.
+                            foundRows = adrTable.Select(filter, "KnA_GIDTyp DESC");
                         }
                         // The columns are read by position: 0 = GIDTyp, 1 = GIDNumer, 2 = GIDLp.
                         // Keep this order if the SELECT list changes.
