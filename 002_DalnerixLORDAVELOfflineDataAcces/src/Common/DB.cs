@@ -56,7 +56,9 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
             conn = DBConnect.UstawPolaczenieSQL(ConnectionString);
             IsPSQL = DBConnect.IsPSQL;
 
-            // The connection is opened here because BeginTransaction needs an open connection.
+            // The connection is opened here because BeginTransaction needs an open connection. It
+            // stays open until Dispose, which rolls back what Cmd.Transaction.Commit() has not
+            // committed.
             conn.Open();
             cmd = conn.CreateCommand() as System.Data.Common.DbCommand;
 
@@ -127,7 +129,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
         {
             try
             {
-                conn.Open();
+                if (conn.State != ConnectionState.Open) conn.Open();
                 cmd.ExecuteNonQuery();
             }
             catch (Exception e)
@@ -136,29 +138,28 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
             }
             finally
             {
-                conn.Close();
+                if (cmd.Transaction == null) conn.Close();
             }
         }
 
         /// <summary>
-        /// Any exception gives null, the same result as a query that returns no value.
+        /// Returns null when the query returns no value; an error of the query is thrown on.
         /// </summary>
         public Object ExecS()
         {
             object retVal;
             try
             {
-                conn.Open();
+                if (conn.State != ConnectionState.Open) conn.Open();
                 retVal = cmd.ExecuteScalar();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                e.Message.ToString();
-                return null;
+                throw;
             }
             finally
             {
-                conn.Close();
+                if (cmd.Transaction == null) conn.Close();
             }
             return retVal;
         }
@@ -171,7 +172,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
         {
             try
             {
-                conn.Open();
+                if (conn.State != ConnectionState.Open) conn.Open();
                 System.Data.Common.DbDataAdapter da = DBConnect.DBFact.CreateDataAdapter();
                 da.SelectCommand = cmd;
                 System.Data.DataSet ds = new DataSet();
@@ -180,7 +181,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
             }
             finally
             {
-                conn.Close();
+                if (cmd.Transaction == null) conn.Close();
             }
         }
 
@@ -193,7 +194,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
             System.Data.Common.DbDataAdapter da = null;
             try
             {
-                conn.Open();
+                if (conn.State != ConnectionState.Open) conn.Open();
                 da = DBConnect.DBFact.CreateDataAdapter();
                 da.SelectCommand = cmd;
                 return da.Fill(dt);
@@ -201,7 +202,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
             finally
             {
                 if (da != null) da.Dispose();
-                conn.Close();
+                if (cmd.Transaction == null) conn.Close();
             }
         }
 
@@ -213,7 +214,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
         {
             try
             {
-                conn.Open();
+                if (conn.State != ConnectionState.Open) conn.Open();
                 DataRow row = null;
                 System.Data.Common.DbDataAdapter da = DBConnect.DBFact.CreateDataAdapter();
                 da.SelectCommand = cmd;
@@ -240,7 +241,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
             }
             finally
             {
-                conn.Close();
+                if (cmd.Transaction == null) conn.Close();
             }
         }
 
