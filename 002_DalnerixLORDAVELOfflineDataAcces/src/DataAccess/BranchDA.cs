@@ -190,6 +190,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpPrmTyp", DbType.Int16, 2, (short)branch.SaleExportType, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpGrup", DbType.Int16, 2, Convert.ToInt16(branch.GroupExport), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ExpGrupTyp", DbType.Int16, 2, (short)branch.GroupExportType, "", db.Cmd, DataRowVersion.Current));
+                db.Parameters.Add(DB.UtworzParametr("@PcK_Blokady", DbType.Int32, 4, (int)branch.LockMask, "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_ZamPotwierdzaj", DbType.Int16, 2, Convert.ToInt16(branch.OrderAutoConfirm), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_MMInfo", DbType.Int16, 2, Convert.ToInt16(branch.MmBuffer), "", db.Cmd, DataRowVersion.Current));
                 db.Parameters.Add(DB.UtworzParametr("@PcK_SeriaRAK", DbType.String, 255, branch.PakSeries.Name, "", db.Cmd, DataRowVersion.Current));
@@ -237,9 +238,10 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// Creates an Altum branch with the same parameter set as the XL insert. The exchange and
-        /// archive paths are sent as held, without the single-trailing-backslash step that
-        /// UpdateBranch(AltumBranch) applies through AktualizujOddzialCommonParams.
+        /// Creates an Altum branch with the same parameter set as the XL insert minus the lock
+        /// mask. The exchange and archive paths are sent as held, without the
+        /// single-trailing-backslash step that UpdateBranch(AltumBranch) applies through
+        /// AktualizujOddzialCommonParams.
         /// </summary>
         public static int InsertBranch(AltumBranch branch)
         {
@@ -960,8 +962,9 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
         }
 
         /// <summary>
-        /// Looks up the kind of a branch by its ID. It returns null when GetRow yields no row.
-        /// Otherwise the first column of that row is cast straight to BranchType.
+        /// Looks up the kind of a branch by its ID. It returns null when GetRow yields no row, or
+        /// a row whose first column is database null. Otherwise that column is cast straight to
+        /// BranchType.
         /// </summary>
         public static BranchType? CheckBranchType(int branchId)
         {
@@ -970,12 +973,12 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
                 db.Parameters.Add(DB.UtworzParametr("@PcK_PicoID", DbType.Int32, 4, branchId, "", db.Cmd, DataRowVersion.Current));
 
                 DataRow dr = db.GetRow();
-                if (dr != null && dr[0] != null)
+                if (dr != null && dr[0] != DBNull.Value)
                     return (BranchType)dr[0];
             }
 
             // This line is reached only when the using block ends without returning, that is when
-            // no row, or a row whose first field is null, came back.
+            // no row, or a row whose first field is database null, came back.
             return null;
         }
     }
