@@ -35,8 +35,8 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
 
         /// <summary>
         /// The contractor and product groups are copied into new objects, but the service, picture
-        /// attribute and both prices are shared with the source branch, so changing one of those
-        /// through the copy also changes the source.
+        /// attribute, both prices, Config and the mapping table are shared with the source branch,
+        /// so changing one of those through the copy also changes the source.
         /// </summary>
         public EShopBranch(EShopBranch branch) : base(branch)
         {
@@ -57,6 +57,10 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
             priceListPreviousPrice = branch.PriceListPreviousPrice;
             certFingerprint = branch.CertFingerprint;
             storageStateExport = branch.StorageStateExport;
+            _hash = branch.Hash;
+            _isklepid = branch.ISklepId;
+            config = branch.Config;
+            _tableiShop_XL_mapping = branch.TABLEISHOP_XL_MAPPING;
         }
 
         /// <summary>
@@ -263,14 +267,20 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
             TABLEISHOP_XL_MAPPING.Columns.Add("Nazwa", typeof(String));
             // Type 736 rows take their name from Konfig, cut to 20 characters; the other rows fall
             // back to the Nazwy name and then to an empty string. Rows with type 0 are left out.
-            Dalnerix.LORDAVEL.Offline.DataAccess.Common.DBText commandText = new Dalnerix.LORDAVEL.Offline.DataAccess.Common.DBText("select PcR_OBI2Typ as Typ, PcR_OBINumer as iShopID, PcR_OBI2Numer as XLID, coalesce(left(Kon_Wartosc,20), Naz_nazwa,'') as Nazwa from cdn.PicoRelacje left outer join cdn.Konfig on Kon_Numer = 736 and PcR_OBI2Numer = Kon_Lp left outer join cdn.Nazwy on Naz_GIDTyp = 976 and PcR_OBI2Numer = Naz_GIDLp where PcR_OBI2Typ<>0 and PcR_ID = " + picoID);
+            Dalnerix.LORDAVEL.Offline.DataAccess.Common.DBText commandText = new Dalnerix.LORDAVEL.Offline.DataAccess.Common.DBText("select PcR_OBI2Typ as Typ, PcR_OBINumer as iShopID, PcR_OBI2Numer as XLID, coalesce(left(Kon_Wartosc,20), Naz_nazwa,'') as Nazwa from cdn.PicoRelacje left outer join cdn.Konfig on Kon_Numer = 736 and PcR_OBI2Typ = 736 and PcR_OBI2Numer = Kon_Lp left outer join cdn.Nazwy on Naz_GIDTyp = 976 and PcR_OBI2Numer = Naz_GIDLp where PcR_OBI2Typ<>0 and PcR_ID = " + picoID);
             // An empty mapping is treated as unconfigured delivery and payment settings and stops
-            // the caller with an exception. In that case the command is not disposed.
-            if (commandText.FillDT(TABLEISHOP_XL_MAPPING) == 0)
+            // the caller with an exception. The command is disposed either way.
+            try
             {
-                throw new System.Exception(String.Format("Na definicji oddziału, zakładka parametry, brak ustalonych sposobów dostaw/form płatności."));
+                if (commandText.FillDT(TABLEISHOP_XL_MAPPING) == 0)
+                {
+                    throw new System.Exception(String.Format("Na definicji oddziału, zakładka parametry, brak ustalonych sposobów dostaw/form płatności."));
+                }
             }
-            commandText.Dispose();
+            finally
+            {
+                commandText.Dispose();
+            }
         }
 
         /// <summary>
