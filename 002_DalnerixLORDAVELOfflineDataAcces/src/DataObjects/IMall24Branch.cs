@@ -249,11 +249,25 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
             if (branch == null)
                 return;
 
-            // Only the iMall id, host and hash are copied here. The export settings, the mapping
-            // table and the other fields stay at their defaults.
+            // The contractor and product groups are copied into new objects; the service, picture
+            // attribute, both prices and the mapping table are shared with the source branch.
             _iMallID = branch._iMallID;
             _hostName = branch._hostName;
             _hash = branch._hash;
+            _tableiMall_XL_mapping = branch._tableiMall_XL_mapping;
+            contractorImportGroup = new ContractorGroup(branch.contractorImportGroup);
+            priceListExport = branch.priceListExport;
+            priceListProductGroup = new ProductGroup(branch.priceListProductGroup);
+            priceListExportType = branch.priceListExportType;
+            groupExport = branch.groupExport;
+            groupExportType = branch.groupExportType;
+            orderAutoConfirm = branch.orderAutoConfirm;
+            deliveryCostService = branch.deliveryCostService;
+            priceListPictureAttribute = branch.priceListPictureAttribute;
+            priceListCurrentPrice = branch.priceListCurrentPrice;
+            priceListPreviousPrice = branch.priceListPreviousPrice;
+            certFingerprint = branch.certFingerprint;
+            storageStateExport = branch.storageStateExport;
         }
 
         /// <summary>
@@ -312,10 +326,11 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
             catch(FormatException exc)
             {
                 // A FormatException from any column is rethrown as a plain Exception carrying the
-                // branch-load message. Callers catching FormatException will not see it.
+                // branch-load message, with the original as its inner exception. Callers catching
+                // FormatException will not see it.
                 throw new Exception(string.Format("Błąd podczas pobierania danych oddziału. " +
-                    "Parametr: {0} ma nieprawidłowy format. " +
-                    "Szczegóły wyjątku: {1}", exc.Data, exc.StackTrace));
+                    "Parametr ma nieprawidłowy format. " +
+                    "Szczegóły wyjątku: {0}", exc.Message), exc);
             }
             catch(Exception)
             {
@@ -340,11 +355,11 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
 
             SqlConnection connection = new SqlConnection(DB.ConnectionString);
             // Keeps only relations with a non-zero second object type. Nazwa comes from the first
-            // 20 characters of the Konfig value (Kon_Numer 736), then from Nazwy (type 976), then
-            // an empty string. A row therefore never gets a null name once it has passed the
-            // joins.
+            // 20 characters of the Konfig value (Kon_Numer 736, for type 736 rows), then from Nazwy
+            // (type 976), then an empty string. A row therefore never gets a null name once it has
+            // passed the joins.
             SqlCommand cmd = new SqlCommand("select PcR_OBI2Typ as Typ, SLW_WartoscN2 as iMallID, PcR_OBI2Numer as XLID, coalesce(left(Kon_Wartosc,20), Naz_nazwa,'') as Nazwa from cdn.PicoRelacje join cdn.Slowniki on PcR_OBINumer = SLW_ID"
-                + " left outer join cdn.Konfig on Kon_Numer = 736 and PcR_OBI2Numer = Kon_Lp"
+                + " left outer join cdn.Konfig on Kon_Numer = 736 and PcR_OBI2Typ = 736 and PcR_OBI2Numer = Kon_Lp"
                 + " left outer join cdn.Nazwy on Naz_GIDTyp = 976 and PcR_OBI2Numer = Naz_GIDLp"
                 + " where PcR_OBI2Typ<>0 and PcR_ID = @picoId", connection);
 
@@ -359,11 +374,19 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataObjects
 
             // SqlDataAdapter.Fill opens and closes the connection itself when it is closed. A
             // branch with no delivery or payment mappings is rejected with an error rather than
-            // left with an empty table.
-            if (adapter.Fill(TABLEIMALL_XL_MAPPING) == 0)
-                throw new Exception(string.Format("Na definicji oddziału, zakładka parametry, brak ustalonych sposobów dostaw/form płatności."));
-
-            adapter.Dispose();
+            // left with an empty table. The adapter, command and connection are disposed either
+            // way.
+            try
+            {
+                if (adapter.Fill(TABLEIMALL_XL_MAPPING) == 0)
+                    throw new Exception(string.Format("Na definicji oddziału, zakładka parametry, brak ustalonych sposobów dostaw/form płatności."));
+            }
+            finally
+            {
+                adapter.Dispose();
+                cmd.Dispose();
+                connection.Dispose();
+            }
         }
 
         /// <summary>
