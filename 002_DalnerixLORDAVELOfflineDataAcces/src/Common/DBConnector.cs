@@ -46,7 +46,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
                     if (adoConnStrBuilder.TryGetValue("Database", out temp))
                         cnCstrB.Database = temp.ToString();
                     if (adoConnStrBuilder.TryGetValue("Integrated Security", out temp))
-                        cnCstrB.IntegratedSecurity = (temp.ToString() == "No" ? false : true);
+                        cnCstrB.IntegratedSecurity = (temp.ToString().ToUpper() == "NO" || temp.ToString().ToUpper() == "FALSE" ? false : true);
                     if (adoConnStrBuilder.TryGetValue("Port", out temp))
                         cnCstrB.Port = int.Parse(temp.ToString());
 

@@ -10,10 +10,10 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
         public static string GetDescription(this System.Enum value)
         {
             // GetField returns null for a value that is not a defined member, such as a combined
-            // flag value, so this line then throws.
+            // flag value; that value gives its ToString text too.
             var attribs = value.GetType().GetField(value.ToString())
-                .GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false) as System.ComponentModel.DescriptionAttribute[];
-            return attribs.Length > 0 ? attribs[0].Description : value.ToString();
+                ?.GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false) as System.ComponentModel.DescriptionAttribute[];
+            return attribs != null && attribs.Length > 0 ? attribs[0].Description : value.ToString();
         }
     }
 }

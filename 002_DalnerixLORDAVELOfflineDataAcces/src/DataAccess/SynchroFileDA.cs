@@ -265,9 +265,9 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
               
                 }
                
-                // OpenWrite does not truncate; an existing longer file keeps its trailing bytes
+                // Create truncates an existing file, so no bytes of an older, longer export remain
                 // after the new content.
-                using (FileStream stream = File.OpenWrite(fileName))
+                using (FileStream stream = File.Create(fileName))
                 {
                     cmd.ExecuteToStream(stream);
                 }

@@ -355,10 +355,10 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.DataAccess
 
                         if (!flagaDodanoSqlLog)
                         {
-                            // Subtract returns a new value that is discarded, so both times stay
-                            // unchanged.
-                            currentLevelTime.Subtract(sqlLogTimeSpan);
-                            currentLevelFinish.Subtract(sqlLogTimeSpan);
+                            // Nodes before the SQL log is written in are moved back by its
+                            // duration.
+                            currentLevelTime = currentLevelTime.Subtract(sqlLogTimeSpan);
+                            currentLevelFinish = currentLevelFinish.Subtract(sqlLogTimeSpan);
                         }
 
                         writer.WriteStartElement("ACTION");
