@@ -80,9 +80,11 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Tests
             b.ContractorExportGroup = ContractorGroupDA.SelectContractorGroup(-32, Ref.KntGroup(102, "XL-KE"));
             b.PakSeries = PakSeriesDA.SelectPakSeries(Ref.Series("XLS"));
             b.SaleExportType = ExportType.Full;
+            b.LockMask = XlBranchLockOption.SynchroErrorMM;
 
             int id = BranchDA.InsertBranch(b);
             var r = BranchDA.SelectXLBranch(id);
+            Assert.Equal(XlBranchLockOption.SynchroErrorMM, r.LockMask);
             Assert.Equal(id, r.PicoID);
             Assert.Equal(@"C:\XL", r.ExchangeDirectory);
             Assert.Equal(@"C:\XL\od_XL-C.xlo", r.ExchangePath);
@@ -194,8 +196,10 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Tests
             Assert.True(r.StorageStateExport);
             Assert.Equal(id, Convert.ToInt32(r.Config["pck_picoid"]));
 
-            TestDb.Scalar("UPDATE cdn.picokonfig SET pck_autoexpgrup = 1, pck_autoexpknt = 1 WHERE pck_picoid = @p0", id);
+            TestDb.Scalar("UPDATE cdn.picokonfig SET pck_autoexpgrup = 1, pck_autoexpknt = 1, pck_isklepid = 4711, pck_isklephash = 'h4711' WHERE pck_picoid = @p0", id);
             Assert.Equal(4 + 512, BranchDA.SelectEShopBranch(id).ExportOptionMask);
+            var copy = new EShopBranch(BranchDA.SelectEShopBranch(id));
+            Assert.Equal(new object[] { 4 + 512, 4711, "h4711" }, new object[] { copy.ExportOptionMask, copy.ISklepId, copy.Hash });
 
             r.PriceListPreviousPrice = PriceDA.SelectPreviousPrice(0);
             r.StorageStateExport = false;
@@ -207,6 +211,7 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Tests
             Assert.Throws<Exception>(() => c.FILL_TABLEIMALL_XL_MAPPING(id));
             TestDb.Scalar("INSERT INTO cdn.picorelacje (pcr_id, pcr_obinumer, pcr_obi2typ, pcr_obi2numer) VALUES (@p0, 5, 976, 13), (@p0, 6, 736, 2)", id);
             TestDb.Scalar("INSERT INTO cdn.nazwy VALUES (976, 13, 'Kurier')");
+            TestDb.Scalar("INSERT INTO cdn.konfig VALUES (736, 13, 'Przelew')");
             c.FILL_TABLEIMALL_XL_MAPPING(id);
             Assert.Equal("Kurier", c.GET_TABLEISHOP_XL_MAPPING_DELIVERY(5));
             Assert.Equal(2, c.GET_TABLEISHOP_XL_MAPPING_PAYMENT(6));
@@ -219,10 +224,12 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Tests
         {
             Assert.Equal(0, BranchDA.InsertBranch(new IMall24Branch()));
             int id = Ref.Branch((short)BranchType.iMall24, Ref.Centre("IM-C", 7));
-            TestDb.Scalar("UPDATE cdn.picokonfig SET pck_imallid = 44, pck_imallserwer = 'imall.local' WHERE pck_picoid = @p0", id);
+            TestDb.Scalar("UPDATE cdn.picokonfig SET pck_imallid = 44, pck_imallserwer = 'imall.local', pck_certyfikat = 'AB:CD', pck_expgrup = 1 WHERE pck_picoid = @p0", id);
             var r = BranchDA.SelectIMall24Branch(id);
             Assert.Equal(44, r.IMallID);
             Assert.Equal("imall.local", r.HostName);
+            var copy = new IMall24Branch(r);
+            Assert.Equal(new object[] { 44, "AB:CD", true, r.ExportOptionMask }, new object[] { copy.IMallID, copy.CertFingerprint, copy.GroupExport, copy.ExportOptionMask });
             Assert.Contains(BranchDA.SelectAllIMall24Branch(0), x => x.PicoID == id);
             BranchDA.DeleteBranch(id);
         }
@@ -245,15 +252,29 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Tests
         }
 
         [Fact]
-        public void WritesTheDatabaseRefusesOrCannotMatchReturnZero()
+        public void WritesTheDatabaseRefusesThrowAndOnesItCannotMatchReturnZero()
         {
             var b = new XLBranch { Centre = CentreDA.SelectCentre(Ref.Centre("ERR-C", 3)) };
             b.PakSeries.Name = "ZADLUGA";
-            Assert.Equal(0, BranchDA.InsertBranch(b));
+            Assert.ThrowsAny<Exception>(() => BranchDA.InsertBranch(b));
             Assert.Equal(0, Ref.Id("SELECT count(*) FROM cdn.picokonfig WHERE pck_centrumid = @p0", b.Centre.CentreID));
             var missing = new XLClientBranch { PicoID = int.MaxValue };
             Assert.Equal(0, BranchDA.UpdateBranch(missing));
             Assert.Throws<NullReferenceException>(() => BranchDA.InsertBranch(new OptimaBranch { MainStorage = null }));
+        }
+
+        [Fact]
+        public void ACommandGivenAnIsolationLevelRunsInItsTransaction()
+        {
+            using (var db = new DBText("INSERT INTO cdn.konfig VALUES (919, 1, 'T')", System.Data.IsolationLevel.ReadCommitted))
+            {
+                db.ExecNonQuery();
+                db.CmdText = "SELECT kon_wartosc FROM cdn.konfig WHERE kon_numer = 919";
+                Assert.Equal("T", db.ExecS());
+                Assert.Null(TestDb.Scalar("SELECT kon_wartosc FROM cdn.konfig WHERE kon_numer = 919"));
+                db.Cmd.Transaction.Commit();
+            }
+            Assert.Equal("T", TestDb.Scalar("SELECT kon_wartosc FROM cdn.konfig WHERE kon_numer = 919"));
         }
     }
 }
