@@ -153,10 +153,6 @@ namespace Dalnerix.LORDAVEL.Offline.DataAccess.Common
                 if (conn.State != ConnectionState.Open) conn.Open();
                 retVal = cmd.ExecuteScalar();
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 if (cmd.Transaction == null) conn.Close();
