@@ -98,7 +98,8 @@ namespace Microsoft.Data.SqlXml
                     }
                 }
             }
-            catch (SqlException ex)
+            // Every failure of the provider, not only a SqlException, reaches the caller as SqlXmlException.
+            catch (Exception ex)
             {
                 throw new SqlXmlException(ex.Message, ex);
             }
